@@ -227,7 +227,7 @@ namespace GameLogic
 					// Get object intersection
 					float fTargetRange = float.MaxValue;
 					Vector3 vHitpos = new Vector3();
-					ISelectable select = Simulation.Singleton.GetIntersectedObject(ray,out fTargetRange);
+					ISelectable select = Simulation.Singleton.GetIntersectedObject(ray,ref fTargetRange);
 
 					if (select is Object)
 					{
@@ -309,7 +309,7 @@ namespace GameLogic
 			Vector3 normal;
 
 			Vector3.Transform(ref m_vNormal,ref m_Parent.GetObject().Rotation,out normal);
-			XNAUtility.CreateFromFrame(ref target,ref normal,ref GetObject().Rotation);
+			XNAUtility.CreateFromFrame(ref target,ref normal,out GetObject().Rotation);
 
 			// Decrease heat
 			if (m_fWeaponHeat > 0)

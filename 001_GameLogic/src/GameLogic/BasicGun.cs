@@ -1,12 +1,9 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using XNAEngine.XNAEffects;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAScene;
-using XNAEngine.XNAUI;
 using XNAEngine;
-using XNAEngine.XNAControls;
 
 namespace GameLogic
 {
@@ -115,7 +112,7 @@ namespace GameLogic
 			// The mount normal is local to the parent, so it is rotated into world space before
 			// the gun's orientation is built.
 			Vector3.Transform(ref m_vNormal,ref m_Parent.GetObject().Rotation,out normal);
-			XNAUtility.CreateFromFrame(ref target,ref normal,ref GetObject().Rotation);
+			XNAUtility.CreateFromFrame(ref target,ref normal,out GetObject().Rotation);
 
 			if (m_fWeaponHeat > 0.0f)
 			{

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using XNAEngine;
-using XNAEngine.XNAUtility;
+using static XNAEngine.XNAUtility;
 using XNAEngine.XNAScene;
 using XNAEngine.XNAObjects;
 using Microsoft.Xna.Framework;

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework;
 using XNAEngine;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAScene;
-using XNAEngine.XNAEffects;
 
 namespace GameLogic {
   /// <summary>

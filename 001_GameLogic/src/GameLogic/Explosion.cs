@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using GameLogic;
 using XNAEngine;
+using XNAScene = XNAEngine.XNAScene;
 using Microsoft.Xna.Framework.Audio;
 
 namespace GameLogic
@@ -37,7 +38,7 @@ namespace GameLogic
         /// </summary>
         protected static Explosion Allocator = null;
 
-        public static Explosion Create(float fScale, float fAdd, bool bSoft)
+        public static Explosion Create(float fScale, float fAdd, bool bSoft = false)
         {
             Explosion obj;
 

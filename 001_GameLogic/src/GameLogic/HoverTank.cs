@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using XNAEngine;
 using XNAEngine.XNAObjects;
-using XNAEngine.XNASound;
+using static XNAEngine.XNASound;
 
 namespace GameLogic
 {

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using XNAEngine;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAScene;
-using XNAEngine.XNASound;
+using static XNAEngine.XNASound;
 
 namespace GameLogic
 {
@@ -103,7 +103,7 @@ namespace GameLogic
             // The normal is stored relative to the parent and turned by the parent's rotation;
             // SetParent must arrive before the first Update.
             Vector3.Transform(ref m_vNormal, ref m_Parent.GetObject().Rotation, out vNormal);
-            XNAUtility.CreateFromFrame(ref vLook, ref vNormal, ref GetObject().Rotation);
+            XNAUtility.CreateFromFrame(ref vLook, ref vNormal, out GetObject().Rotation);
 
             // Heat can drop a little below zero; CanFire treats any value up to 0 as ready.
             if (m_fWeaponHeat > 0)

@@ -6,6 +6,8 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Storage;
 
 using XNAEngine;
+using XNAObjects = XNAEngine.XNAObjects;
+using XNAScene = XNAEngine.XNAScene;
 
 
 namespace GameLogic

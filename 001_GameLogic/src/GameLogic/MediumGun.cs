@@ -2,7 +2,7 @@ using System;
 using XNAEngine;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAScene;
-using XNAEngine.XNASound;
+using static XNAEngine.XNASound;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 
@@ -125,7 +125,7 @@ namespace GameLogic
             Vector3 vFrame2 = new Vector3();
             Vector3.Transform(ref m_vNormal, ref m_Parent.GetObject().Rotation, out vFrame2);
 
-            XNAUtility.CreateFromFrame(ref vFrame1, ref vFrame2, ref GetObject().Rotation);
+            XNAUtility.CreateFromFrame(ref vFrame1, ref vFrame2, out GetObject().Rotation);
 
             if (m_fWeaponHeat > 0)
             {

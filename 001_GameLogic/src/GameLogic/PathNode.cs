@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAScene;
-using XNAEngine.XNASound;
+using static XNAEngine.XNASound;
 
 namespace GameLogic
 {

@@ -5,7 +5,7 @@ using XNAEngine.XNAScene;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using XNAEngine.XNAInput;
+using static XNAEngine.XNAInput;
 
 namespace GameLogic
 {
@@ -97,7 +97,7 @@ namespace GameLogic
             {
                 Console.WriteLine("Tried to link null nodes");
             }
-            XNAEngine.XNAObjects.PathNode.Link(p0, p1);
+            PathNode.Link(p0, p1);
         }
         /// <summary>
         /// Stores one entry of the route-distance table kept by Knowledge, from waypoint s0 to
@@ -115,7 +115,7 @@ namespace GameLogic
         /// the scene first. Adding or renaming a waypoint means updating both the Link list and
         /// every row and column of the SetPM table.
         /// </summary>
-        private void SetupPathNodes()
+        protected void SetupPathNodes()
         {
             // Each neighbouring pair is linked in both orders, for example 359_356 to 333_301 here
             // and 333_301 to 359_356 further down. Keep to that pattern when adding an edge.

@@ -4,9 +4,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using XNAEngine;
-using XNAEngine.Base;
 using GameLogic;
-using XNAEngine.Physics;
 using XNAEngine.XNAObjects;
 
 namespace GameLogic

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using XNAEngine;
-using XNAEngine.RenderDevice;
 using Microsoft.Xna.Framework;
 
 namespace GameLogic

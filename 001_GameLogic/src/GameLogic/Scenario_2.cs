@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using XNAEngine;
 using XNAEngine.XNAObjects;
-using ProjectDestroyer.Resources;
 
 namespace GameLogic {
     public partial class Scenario_2 : Scenario {

@@ -28,7 +28,7 @@ namespace GameLogic
         /// <summary>
         /// A reused instance keeps its old position; callers set it after Create.
         /// </summary>
-        public static Smoke Create(float fScale, float fAdd, bool bSoft)
+        public static Smoke Create(float fScale, float fAdd, bool bSoft = false)
         {
             Smoke Active;
             if (Smoke.Allocator != null)

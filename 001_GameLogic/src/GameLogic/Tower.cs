@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using XNAEngine.XNAObjects;
-using XNAEngine.XNAGame;
+using static XNAEngine.XNAGame;
 
 using GameLogic;
 

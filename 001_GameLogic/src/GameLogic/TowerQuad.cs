@@ -2,9 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using XNAEngine;
 using XNAEngine.XNAObjects;
-using XNAEngine.XNAResources;
-using XNAEngine.XNAUtil;
-using XNAEngine.XNAGame;
+using static XNAEngine.XNAGame;
 
 namespace GameLogic
 {

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAScene;
-using GameLogic.StateManager;
+using StateManager;
 using XNAEngine;
 
 namespace GameLogic

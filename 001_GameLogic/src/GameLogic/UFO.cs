@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using XNAEngine;
 using XNAEngine.XNAObjects;
-using XNAEngine.XNAResources;
 
 namespace GameLogic
 {

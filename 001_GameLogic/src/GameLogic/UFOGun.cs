@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using XNAEngine;
+using XNAScene = XNAEngine.XNAScene;
 using XNAEngine.XNAObjects;
 
 namespace GameLogic
@@ -127,7 +128,7 @@ namespace GameLogic
             // Builds the gun rotation from the aim direction and the mount normal turned into
             // world space by the parent's rotation; m_Parent must be set by SetParent before the
             // first Update.
-            XNAUtility.CreateFromFrame(ref vAimDir, ref vUp, ref GetObject().Rotation);
+            XNAUtility.CreateFromFrame(ref vAimDir, ref vUp, out GetObject().Rotation);
 
             if (m_fWeaponHeat > 0.0f)
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using GameLogic;
 using XNAEngine;
+using XNAScene = XNAEngine.XNAScene;
 using XNAEngine.XNAObjects;
 
 namespace GameLogic

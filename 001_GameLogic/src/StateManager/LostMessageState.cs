@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using XNAEngine;
 using XNAEngine.XNACameras;
 using XNAEngine.XNAObjects;
-using XNAEngine.XNASound;
+using static XNAEngine.XNASound;
 using XNADemo;
 
 namespace StateManager

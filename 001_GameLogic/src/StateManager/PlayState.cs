@@ -967,7 +967,7 @@ namespace StateManager
             // clears the current selection first.
             if (IsInTacticalView())
             {
-                if (XNAGame.Global.Input.MouseClicked())
+                if (XNAGame.Global.Input.MouseClicked(0))
                 {
                     m_pMouseLastClick = XNAGame.Global.Input.MousePosition;
 
@@ -979,7 +979,7 @@ namespace StateManager
                 }
 
                 // Add Box Selections
-                if (XNAGame.Global.Input.MousePressCode() == 0)
+                if (XNAGame.Global.Input.MousePressCode(0) == 0)
                 {
                     if (m_selectionmanagerSelectionBox.GetSelected().Count > 0)
                     {
@@ -1001,7 +1001,7 @@ namespace StateManager
                 m_spriteSelectionBox.Visible = false;
                 // A press code above 1 is read as the button still being held after the click
                 // frame, so the drag box only forms while dragging.
-                if (XNAGame.Global.Input.MousePressCode() > 1)
+                if (XNAGame.Global.Input.MousePressCode(0) > 1)
                 {
                     Point pMouseDrag = XNAGame.Global.Input.MousePosition;
                     if (m_pMouseLastClick != pMouseDrag)
@@ -1071,7 +1071,7 @@ namespace StateManager
                 GameLogic.Object object_pick = Pick();
                 if (object_pick != null)
                 {
-                    if (XNAGame.Global.Input.MousePressCode() == 1)
+                    if (XNAGame.Global.Input.MousePressCode(0) == 1)
                     {
                         XNASprite sprite = new XNASprite("Resources/Selected");
                         sprite.SetRect(new Rectangle(0, 0, 20, 20));
@@ -1471,7 +1471,7 @@ namespace StateManager
             }
             // Firing is blocked while the view is fully tactical, where mouse clicks select and
             // order units.
-            if (XNAGame.Global.Input.MousePressCode() > 0 && !this.IsInTacticalView())
+            if (XNAGame.Global.Input.MousePressCode(0) > 0 && !this.IsInTacticalView())
             {
                 obj.OnMessage(GameLogic.Object.Message.FireAt, vFire);
             }

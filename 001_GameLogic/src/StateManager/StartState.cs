@@ -6,13 +6,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using XNAEngine;
 using XNAEngine.XNACameras;
-using XNAEngine.XNAInput;
+using static XNAEngine.XNAInput;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAShaders;
-using XNAEngine.XNASound;
+using static XNAEngine.XNASound;
 using XNAEngine.XNAScene;
 using XNADemo;
-using Demo;
 using GameLogic;
 
 namespace StateManager

@@ -10,10 +10,9 @@ using Microsoft.Xna.Framework.Storage;
 using XNAEngine.XNACameras;
 using XNAEngine.XNAObjects;
 using XNAEngine.XNAScene;
-using XNAEngine.XNAResource;
 using XNAEngine;
 
-namespace GameLogic.StateManager
+namespace StateManager
 {
 	/// <summary>
 	/// Program entry point and global debug input. The state members themselves do nothing.
