@@ -16,6 +16,7 @@ namespace Tests
     class Harness : Demo
     {
         public XNAGame Game;
+        public StartState StartScreen;
         public StringWriter Screen = new StringWriter();
 
         public Harness(IXNAGameState first)
@@ -37,7 +38,8 @@ namespace Tests
             StartState.MusicEnabled = true;
             StartState.MaxScore = 0;
             Harness h = new Harness(null);
-            h.Game.PushState(new StartState());
+            h.StartScreen = new StartState();
+            h.Game.PushState(h.StartScreen);
             h.Frames(1);
             return h;
         }
