@@ -1,6 +1,6 @@
 // Stand-in for XNA Framework 1.0's SpriteBatch: it draws nothing, and writes to standard output each
-// string and each texture (asset name and destination) that was not drawn in the frame before, so a
-// person can follow the screen as text.
+// string, and each texture (asset name and destination) at a size, that was not drawn in the frame
+// before, so a person can follow the screen as text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,7 +66,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             if (texture == null) throw new ArgumentNullException("texture");
             string name = texture.Name ?? "texture";
-            Show("sprite " + name, "sprite " + name + " at (" + r.X + "," + r.Y + " " + r.Width + "x" + r.Height + ")");
+            Show("sprite " + name + " " + r.Width + "x" + r.Height, "sprite " + name + " at (" + r.X + "," + r.Y + " " + r.Width + "x" + r.Height + ")");
         }
 
         private void Show(string key, string line)

@@ -44,6 +44,18 @@ namespace Tests
             return h;
         }
 
+        /// <summary>A mission started from the start screen, its briefing and the tip after it closed.</summary>
+        public static Harness Play()
+        {
+            Harness h = Start();
+            h.Press(Keys.Enter);
+            h.Frames(2);
+            h.Press(Keys.Escape);
+            h.Frames(6 * 60);
+            h.Press(Keys.Escape);
+            return h;
+        }
+
         public void Frames(int n)
         {
             for (int i = 0; i < n; i++)

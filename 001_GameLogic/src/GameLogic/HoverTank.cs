@@ -43,7 +43,7 @@ namespace GameLogic
 			m_emitter.Position = m_model.Position;
 			// Engine hum pitch follows speed as a share of top speed, so it runs from 0 to 1000 at
 			// full speed in either direction.
-			m_cue.SetVariable("Pitch", Math.Abs(1000 * m_fSpeed / m_fMaxForwardSpeed));
+			m_cue?.SetVariable("Pitch", Math.Abs(1000 * m_fSpeed / m_fMaxForwardSpeed));
 
 			switch (m_hovertankstate)
 			{
@@ -162,7 +162,7 @@ namespace GameLogic
 
 		public override void OnDestroyed()
 		{
-			m_cue.Stop(AudioStopOptions.AsAuthored);
+			m_cue?.Stop(AudioStopOptions.AsAuthored);
 			m_cue = null;
 			m_emitter = null;
 

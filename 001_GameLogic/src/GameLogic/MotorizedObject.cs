@@ -48,7 +48,7 @@ namespace GameLogic
         protected BoundingSphere m_boundingsphere;
 
         protected List<Vector3> m_GroundPath = new List<Vector3>();
-        protected Vector3 m_vGroundPathFinalDest = new Vector3(float.PositiveInfinity);
+        protected Vector3 m_vGroundPathFinalDest = new Vector3(float.MaxValue);
         protected bool m_bForceGroundRecalc = false;
 
         protected float m_fMaxForwardSpeed;

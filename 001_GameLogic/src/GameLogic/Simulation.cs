@@ -260,13 +260,14 @@ namespace GameLogic
             foreach (ISelectable obj in m_Selectables)
             {
                 BoundingSphere sphere = obj.GetBoundingSphere();
-                // do frustrum regional intersection
-                bool bCulled = true;
+                // do frustrum regional intersection: the normals point inwards, so a sphere behind
+                // any plane lies outside
+                bool bCulled = false;
                 foreach (Plane p in planes)
                 {
                     if (sphere.Intersects(p) == PlaneIntersectionType.Back)
                     {
-                        bCulled = false; 
+                        bCulled = true; 
                         break;
                     }
                 }

@@ -218,7 +218,7 @@ namespace StateManager
         public void Update(GameTime gametime)
         {
             // Pauses or resumes rather than stopping, so toggling music keeps the track position.
-            if (m_cueIntro.IsPaused)
+            if (m_cueIntro?.IsPaused == true)
             {
                 if (MusicEnabled)
                 {
@@ -229,7 +229,7 @@ namespace StateManager
             {
                 if (!MusicEnabled)
                 {
-                    m_cueIntro.Pause();
+                    m_cueIntro?.Pause();
                 }
             }
 
@@ -343,9 +343,8 @@ namespace StateManager
 
         public void Exit()
         {
-            // Update dereferences the cue without a null check, so Update must not run between
-            // Exit and the next Enter.
-            m_cueIntro.Stop(AudioStopOptions.AsAuthored);
+            // The cue is null while sound is off.
+            m_cueIntro?.Stop(AudioStopOptions.AsAuthored);
             m_cueIntro = null;
 
             XNAGame.Global.Remove(m_spriteCursor);
