@@ -267,7 +267,7 @@ namespace GameLogic
 			// goes back to normal behaviour.
 			if (m_truckTargeted != null)
 			{
-				if (m_truckTargeted.HasFlag(Object.FlagTypes.TruckIsSafe))
+				if (m_truckTargeted.HasFlag(Object.FlagTypes.TruckIsSafe) || !m_truckTargeted.Live)
 				{
 					Knowledge.Singleton.RemoveTargetedTruck(m_truckTargeted);
 					m_truckTargeted = null;

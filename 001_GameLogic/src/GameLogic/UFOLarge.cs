@@ -322,7 +322,7 @@ namespace GameLogic
         {
             if (m_truckTargeted != null)
             {
-                if (m_truckTargeted.HasFlag(FlagTypes.TruckIsSafe) == true)
+                if (m_truckTargeted.HasFlag(FlagTypes.TruckIsSafe) == true || !m_truckTargeted.Live)
                 {
                     Knowledge.Singleton.RemoveTargetedTruck(m_truckTargeted);
                     m_truckTargeted = null;

@@ -313,7 +313,7 @@ namespace GameLogic
 			if (m_truckTargeted != null)
 			{
 				// If this truck has gone safe, drop it
-				if (m_truckTargeted.HasFlag(FlagTypes.TruckIsSafe))
+				if (m_truckTargeted.HasFlag(FlagTypes.TruckIsSafe) || !m_truckTargeted.Live)
 				{
 					Knowledge.Singleton.RemoveTargetedTruck(m_truckTargeted);
 					m_truckTargeted = null;
