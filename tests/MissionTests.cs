@@ -133,9 +133,15 @@ namespace Tests
             h.Press(Keys.Enter);
             Assert.Equal(120, PlayerData.Singleton.Crystals);
             Assert.False(GameLogic.Scenario.m_bOverPower);
-            scenario.OnConvoyCleared();
+            // The fourth convoy brings hovertank escorts for the next.
+            h.Frames(55 * 60);
+            int tanks = Live<HoverTank>().Length;
+            foreach (Truck t in Live<Truck>())
+                Simulation.Singleton.Remove(t);
+            h.Frames(3);
             h.Press(Keys.Enter);
             Assert.True(GameLogic.Scenario.m_bOverPower);
+            Assert.Equal(tanks + 3, Live<HoverTank>().Length);
 
             StartState.MaxScore = 100;
             PlayerData.Singleton.Credits = 3000;

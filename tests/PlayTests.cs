@@ -216,9 +216,17 @@ namespace Tests
             h.Frames(1);
             Mouse.SetButton(2, ButtonState.Released);
             Ray ray = XNACameraManager.ActiveCamera.CreateRayFromPos(700, 100);
+            // With Shift a second order waits behind the first.
+            h.Frames(1);
+            Keyboard.SetKey(Keys.LeftShift, true);
+            Mouse.SetPosition(100, 500);
+            Mouse.SetButton(2, ButtonState.Pressed);
+            h.Frames(1);
+            Mouse.SetButton(2, ButtonState.Released);
+            Keyboard.SetKey(Keys.LeftShift, false);
             Vector3 vDest = Simulation.Terrain.GetIntersection(ray, 1000f, 10f);
             float[] before = escorts.Select(e => XNAUtility.GetPlanarDistance(e.GetObject().Position, vDest)).ToArray();
-            h.Frames(10 * 60);
+            h.Frames(4 * 60);
             for (int i = 0; i < escorts.Length; i++)
                 Assert.True(XNAUtility.GetPlanarDistance(escorts[i].GetObject().Position, vDest) < before[i] - 50);
             Assert.True(XNAUtility.GetPlanarDistance(truck.GetObject().Position, vDest) > 100);
@@ -353,11 +361,23 @@ namespace Tests
             Assert.Equal(towers + 1, Live<Tower>().Length);
             Assert.Equal(buildings + 2, Live<RandomBuilding>().Length);
 
+            // Selected depots send five trucks more.
+            Mouse.Scroll(-100000);
+            h.Frames(2);
+            TruckDepot depot = Knowledge.Singleton.PrimaryTruckDepot;
+            Point pDepot = Screen(depot.GetObject().Position);
+            h.Click(pDepot.X, pDepot.Y);
+            Assert.True(PlayState.Singleton.IsSelected(depot));
+            h.Press(Keys.LeftAlt, Keys.T);
+            h.Frames(75 * 60);
+            Assert.Equal(15, Knowledge.Singleton.TrucksLaunched);
+
             TextWriter console = Console.Out;
             StringWriter log = new StringWriter();
             Console.SetOut(log);
             try
             {
+                h.Press(Keys.LeftAlt, Keys.N);
                 h.Press(Keys.LeftAlt, Keys.F);
                 h.Press(Keys.LeftAlt, Keys.D1);
                 h.Press(Keys.LeftAlt, Keys.D2);
@@ -366,7 +386,7 @@ namespace Tests
             {
                 Console.SetOut(console);
             }
-            Assert.Contains("Position is at", log.ToString());
+            Assert.Contains(depot.Name + Environment.NewLine + "Position is at", log.ToString());
         }
     }
 }
