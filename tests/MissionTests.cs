@@ -100,7 +100,7 @@ namespace Tests
             int launched = Knowledge.Singleton.TrucksLaunched;
             h.Frames(5 * 60);
             Assert.Equal(launched + 1, Knowledge.Singleton.TrucksLaunched);
-            h.Frames(60 * 60);
+            h.Frames(45 * 60);
             Assert.Equal(10, Knowledge.Singleton.TrucksLaunched);
             Assert.Contains("Escort the convoy of trucks", h.Shown());
 
@@ -115,30 +115,30 @@ namespace Tests
         public void ClearedConvoysPayCrystalsAndTheFifthEndsTheContract()
         {
             Harness h = Harness.Play();
-            h.Frames(50 * 60);
-            foreach (Truck t in Live<Truck>())
-                Simulation.Singleton.Remove(t);
-            h.Frames(3);
+            Scenario_1 scenario = Scenario();
+            scenario.OnConvoyCleared();
+            h.Frames(1);
             string s = h.Shown();
             Assert.Contains("You've cleared your first convoy. Not bad.", s);
             Assert.Equal(20, PlayerData.Singleton.Crystals);
             h.Press(Keys.Enter);
             Assert.Contains("Return to base", h.Shown());
             Assert.True(PlayState.Singleton.ShowObjectivePosition);
-
-            Scenario_1 scenario = Scenario();
             scenario.OnConvoyCleared();
             h.Press(Keys.Enter);
             scenario.OnConvoyCleared();
             h.Press(Keys.Enter);
             Assert.Equal(120, PlayerData.Singleton.Crystals);
             Assert.False(GameLogic.Scenario.m_bOverPower);
-            // The fourth convoy brings hovertank escorts for the next.
-            h.Frames(55 * 60);
+
+            // The convoy counts as cleared once none of its trucks is left; the fourth brings
+            // hovertank escorts for the next.
+            h.Frames(46 * 60);
             int tanks = Live<HoverTank>().Length;
-            foreach (Truck t in Live<Truck>())
+            foreach (Truck t in Knowledge.Singleton.GetTrucks().ToArray())
                 Simulation.Singleton.Remove(t);
             h.Frames(3);
+            Assert.Contains("We only need one more", h.Shown());
             h.Press(Keys.Enter);
             Assert.True(GameLogic.Scenario.m_bOverPower);
             Assert.Equal(tanks + 3, Live<HoverTank>().Length);

@@ -109,7 +109,7 @@ namespace Tests
             Assert.True(Vector3.Distance(vBack, tank.Position) > 5);
 
             Keyboard.SetKey(Keys.W, true);
-            h.Frames(60 * 60);
+            h.Frames(45 * 60);
             Keyboard.SetKey(Keys.W, false);
             Rectangle world = Simulation.Terrain.WorldLimits;
             Assert.InRange(tank.Position.X, world.Left, world.Right);
@@ -305,7 +305,7 @@ namespace Tests
             Assert.Contains("\"line 2\"", s);
             Assert.DoesNotContain("\"first\"", s);
 
-            h.Frames(60 * 60);
+            h.Frames(45 * 60);
             Assert.Contains("Escort the convoy of trucks", h.Shown());
         }
 
@@ -361,16 +361,17 @@ namespace Tests
             Assert.Equal(towers + 1, Live<Tower>().Length);
             Assert.Equal(buildings + 2, Live<RandomBuilding>().Length);
 
-            // Selected depots send five trucks more.
-            Mouse.Scroll(-100000);
+            // A selected depot sends five trucks to the far depot: from the far depot itself they
+            // arrive at once.
+            TruckDepot depot = Knowledge.Singleton.SecondaryTruckDepot;
+            tank.GetObject().Position = depot.GetObject().Position + new Vector3(0, 0, 100);
             h.Frames(2);
-            TruckDepot depot = Knowledge.Singleton.PrimaryTruckDepot;
             Point pDepot = Screen(depot.GetObject().Position);
             h.Click(pDepot.X, pDepot.Y);
             Assert.True(PlayState.Singleton.IsSelected(depot));
             h.Press(Keys.LeftAlt, Keys.T);
-            h.Frames(75 * 60);
-            Assert.Equal(15, Knowledge.Singleton.TrucksLaunched);
+            h.Frames(25 * 60);
+            Assert.Equal(5, Knowledge.Singleton.TrucksFinished);
 
             TextWriter console = Console.Out;
             StringWriter log = new StringWriter();
