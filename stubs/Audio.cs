@@ -24,31 +24,28 @@ namespace Microsoft.Xna.Framework.Audio
     {
         public SoundBank(AudioEngine engine, string soundBankFile) { }
         public Cue GetCue(string name) { return new Cue(name); }
-        public void PlayCue(string name) { GetCue(name).Play(); }
         public void Dispose() { }
     }
 
     public class AudioListener
     {
-        public Vector3 Position, Velocity, Forward = Vector3.Forward, Up = Vector3.Up;
+        public Vector3 Position;
     }
 
     public class AudioEmitter
     {
-        public Vector3 Position, Velocity, Forward = Vector3.Forward, Up = Vector3.Up;
-        public float DopplerScale = 1f;
+        public Vector3 Position;
     }
 
     public class Cue : IDisposable
     {
         public string Name { get; private set; }
-        public bool IsPrepared { get; private set; }
         public bool IsPlaying { get; private set; }
         public bool IsPaused { get; private set; }
         public bool IsStopped { get; private set; }
         public AudioEmitter Emitter { get; private set; }
 
-        internal Cue(string name) { Name = name; IsPrepared = true; }
+        internal Cue(string name) { Name = name; }
 
         public void Play()
         {

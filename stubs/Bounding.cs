@@ -1,6 +1,5 @@
 // Stand-in for XNA Framework 1.0: planes, rays and bounding volumes, written from the project's calls.
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework
 {
@@ -12,7 +11,6 @@ namespace Microsoft.Xna.Framework
     {
         public Vector3 Normal;
         public float D;
-        public Plane(Vector3 normal, float d) { Normal = normal; D = d; }
         public Plane(float a, float b, float c, float d) { Normal = new Vector3(a, b, c); D = d; }
         /// <summary>The normal is (b - a) x (c - a), normalized; the three points lie on the plane.</summary>
         public Plane(Vector3 a, Vector3 b, Vector3 c)
@@ -21,14 +19,11 @@ namespace Microsoft.Xna.Framework
             D = -Vector3.Dot(Normal, a);
         }
         public float DotCoordinate(Vector3 v) { return Vector3.Dot(Normal, v) + D; }
-        public float DotNormal(Vector3 v) { return Vector3.Dot(Normal, v); }
         public void Normalize()
         {
             float l = Normal.Length();
             if (l > 0) { Normal /= l; D /= l; }
         }
-        public PlaneIntersectionType Intersects(BoundingSphere sphere) { return sphere.Intersects(this); }
-        public PlaneIntersectionType Intersects(BoundingBox box) { return box.Intersects(this); }
     }
 
     [Serializable]
@@ -54,36 +49,6 @@ namespace Microsoft.Xna.Framework
             if (miss2 > r2) return null;
             float back = (float)Math.Sqrt((r2 - miss2) / dirLen2);
             return along - back;
-        }
-        public float? Intersects(Plane plane)
-        {
-            float den = Vector3.Dot(plane.Normal, Direction);
-            if (Math.Abs(den) < 1e-6f) return null;
-            float t = -plane.DotCoordinate(Position) / den;
-            if (t < 0f) return null;
-            return t;
-        }
-        public float? Intersects(BoundingBox box)
-        {
-            float tMin = 0f, tMax = float.MaxValue;
-            float[] o = { Position.X, Position.Y, Position.Z };
-            float[] d = { Direction.X, Direction.Y, Direction.Z };
-            float[] lo = { box.Min.X, box.Min.Y, box.Min.Z };
-            float[] hi = { box.Max.X, box.Max.Y, box.Max.Z };
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(d[i]) < 1e-9f)
-                {
-                    if (o[i] < lo[i] || o[i] > hi[i]) return null;
-                    continue;
-                }
-                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
-                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-                tMin = Math.Max(tMin, t1);
-                tMax = Math.Min(tMax, t2);
-                if (tMin > tMax) return null;
-            }
-            return tMin;
         }
     }
 
@@ -132,13 +97,6 @@ namespace Microsoft.Xna.Framework
             if (plane.DotCoordinate(far) < 0) return PlaneIntersectionType.Back;
             return PlaneIntersectionType.Intersecting;
         }
-        public ContainmentType Contains(Vector3 p)
-        {
-            if (p.X < Min.X || p.Y < Min.Y || p.Z < Min.Z || p.X > Max.X || p.Y > Max.Y || p.Z > Max.Z)
-                return ContainmentType.Disjoint;
-            return ContainmentType.Contains;
-        }
-        public float? Intersects(Ray ray) { return ray.Intersects(this); }
     }
 
     /// <summary>The six planes of a view-projection matrix, their normals pointing out of the volume.</summary>
@@ -169,13 +127,6 @@ namespace Microsoft.Xna.Framework
             }
         }
 
-        public Plane Near { get { return m_planes[0]; } }
-        public Plane Far { get { return m_planes[1]; } }
-        public Plane Left { get { return m_planes[2]; } }
-        public Plane Right { get { return m_planes[3]; } }
-        public Plane Top { get { return m_planes[4]; } }
-        public Plane Bottom { get { return m_planes[5]; } }
-
         public ContainmentType Contains(BoundingBox box)
         {
             bool inside = true;
@@ -186,23 +137,6 @@ namespace Microsoft.Xna.Framework
                 if (t == PlaneIntersectionType.Intersecting) inside = false;
             }
             return inside ? ContainmentType.Contains : ContainmentType.Intersects;
-        }
-        public ContainmentType Contains(BoundingSphere sphere)
-        {
-            bool inside = true;
-            foreach (Plane p in m_planes)
-            {
-                PlaneIntersectionType t = sphere.Intersects(p);
-                if (t == PlaneIntersectionType.Front) return ContainmentType.Disjoint;
-                if (t == PlaneIntersectionType.Intersecting) inside = false;
-            }
-            return inside ? ContainmentType.Contains : ContainmentType.Intersects;
-        }
-        public ContainmentType Contains(Vector3 point)
-        {
-            foreach (Plane p in m_planes)
-                if (p.DotCoordinate(point) > 0) return ContainmentType.Disjoint;
-            return ContainmentType.Contains;
         }
     }
 }

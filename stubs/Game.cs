@@ -17,7 +17,6 @@ namespace Microsoft.Xna.Framework
         public TimeSpan ElapsedGameTime { get; private set; }
         public bool IsRunningSlowly { get; private set; }
 
-        public GameTime() { }
         public GameTime(TimeSpan totalRealTime, TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime, bool isRunningSlowly)
         {
             TotalRealTime = totalRealTime; ElapsedRealTime = elapsedRealTime;
@@ -57,7 +56,6 @@ namespace Microsoft.Xna.Framework
             game.GraphicsManager = this;
         }
         public void ToggleFullScreen() { IsFullScreen = !IsFullScreen; }
-        public void ApplyChanges() { }
         internal void CreateDevice()
         {
             if (GraphicsDevice == null)
@@ -76,7 +74,6 @@ namespace Microsoft.Xna.Framework
 
         public GameComponentCollection Components { get; private set; }
         public ContentManager Content { get; set; }
-        public bool IsMouseVisible { get; set; }
         /// <summary>True once Exit was called: the window is closing.</summary>
         public bool IsExiting { get; private set; }
 

@@ -16,30 +16,22 @@ namespace Microsoft.Xna.Framework.Graphics
         private byte m_r, m_g, m_b, m_a;
         public Color(byte r, byte g, byte b) : this(r, g, b, 255) { }
         public Color(byte r, byte g, byte b, byte a) { m_r = r; m_g = g; m_b = b; m_a = a; }
-        public Color(Vector3 v) : this(ToByte(v.X), ToByte(v.Y), ToByte(v.Z)) { }
-        public Color(Vector4 v) : this(ToByte(v.X), ToByte(v.Y), ToByte(v.Z), ToByte(v.W)) { }
-        private static byte ToByte(float f) { return (byte)Math.Round(MathHelper.Clamp(f, 0f, 1f) * 255f); }
 
         public byte R { get { return m_r; } set { m_r = value; } }
         public byte G { get { return m_g; } set { m_g = value; } }
         public byte B { get { return m_b; } set { m_b = value; } }
         public byte A { get { return m_a; } set { m_a = value; } }
         public uint PackedValue { get { return (uint)(m_a << 24 | m_r << 16 | m_g << 8 | m_b); } }
-        public Vector3 ToVector3() { return new Vector3(m_r / 255f, m_g / 255f, m_b / 255f); }
-        public Vector4 ToVector4() { return new Vector4(m_r / 255f, m_g / 255f, m_b / 255f, m_a / 255f); }
 
         public static Color White { get { return new Color(255, 255, 255); } }
         public static Color Black { get { return new Color(0, 0, 0); } }
         public static Color Red { get { return new Color(255, 0, 0); } }
         public static Color Green { get { return new Color(0, 128, 0); } }
-        public static Color Blue { get { return new Color(0, 0, 255); } }
         public static Color Yellow { get { return new Color(255, 255, 0); } }
         public static Color YellowGreen { get { return new Color(154, 205, 50); } }
         public static Color GreenYellow { get { return new Color(173, 255, 47); } }
         public static Color Aqua { get { return new Color(0, 255, 255); } }
         public static Color Gray { get { return new Color(128, 128, 128); } }
-        public static Color CornflowerBlue { get { return new Color(100, 149, 237); } }
-        public static Color TransparentBlack { get { return new Color(0, 0, 0, 0); } }
 
         public static bool operator ==(Color a, Color b) { return a.PackedValue == b.PackedValue; }
         public static bool operator !=(Color a, Color b) { return !(a == b); }
@@ -51,7 +43,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum SurfaceFormat { Color, Unknown }
     public enum FillMode { Point, WireFrame, Solid }
-    public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
     public enum PrimitiveType { PointList, LineList, LineStrip, TriangleList, TriangleStrip, TriangleFan }
     public enum ResourceUsage { None, WriteOnly, Dynamic }
     public enum ResourceManagementMode { Automatic, Manual }
@@ -68,7 +59,6 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public int X, Y, Width, Height;
         public float MinDepth, MaxDepth;
-        public float AspectRatio { get { return Height == 0 ? 0 : (float)Width / Height; } }
     }
 
     public struct DisplayMode
@@ -80,10 +70,6 @@ namespace Microsoft.Xna.Framework.Graphics
     public class RenderState
     {
         public FillMode FillMode = FillMode.Solid;
-        public CullMode CullMode = CullMode.CullCounterClockwiseFace;
-        public bool AlphaBlendEnable;
-        public bool DepthBufferEnable = true;
-        public bool DepthBufferWriteEnable = true;
     }
 
     public struct VertexElement
@@ -116,11 +102,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public abstract class GraphicsResource : IDisposable
     {
+        public void Dispose() { }
         public GraphicsDevice GraphicsDevice { get; protected set; }
         /// <summary>The asset a ContentManager loaded this from, or null.</summary>
         public string Name { get; set; }
-        public bool IsDisposed { get; private set; }
-        public virtual void Dispose() { IsDisposed = true; }
     }
 
     public class VertexDeclaration : GraphicsResource
@@ -130,26 +115,24 @@ namespace Microsoft.Xna.Framework.Graphics
     }
 
     /// <summary>Holds the data set on it, as the device would.</summary>
-    public class VertexBuffer : GraphicsResource
+    public abstract class DataBuffer : GraphicsResource
     {
         public Array Data;
         public int ElementCount;
-        public VertexBuffer(GraphicsDevice device, Type vertexType, int elementCount, ResourceUsage usage, ResourceManagementMode mode)
-        {
-            GraphicsDevice = device; ElementCount = elementCount;
-        }
+        protected DataBuffer(GraphicsDevice device, int elementCount) { GraphicsDevice = device; ElementCount = elementCount; }
         public void SetData<T>(T[] data) where T : struct { Data = (T[])data.Clone(); }
     }
 
-    public class IndexBuffer : GraphicsResource
+    public class VertexBuffer : DataBuffer
     {
-        public Array Data;
-        public int ElementCount;
+        public VertexBuffer(GraphicsDevice device, Type vertexType, int elementCount, ResourceUsage usage, ResourceManagementMode mode)
+            : base(device, elementCount) { }
+    }
+
+    public class IndexBuffer : DataBuffer
+    {
         public IndexBuffer(GraphicsDevice device, Type indexType, int elementCount, ResourceUsage usage, ResourceManagementMode mode)
-        {
-            GraphicsDevice = device; ElementCount = elementCount;
-        }
-        public void SetData<T>(T[] data) where T : struct { Data = (T[])data.Clone(); }
+            : base(device, elementCount) { }
         public void SetData<T>(T[] data, int startIndex, int elementCount, SetDataOptions options) where T : struct
         {
             T[] copy = new T[elementCount];
@@ -198,12 +181,7 @@ namespace Microsoft.Xna.Framework.Graphics
             PrimitivesDrawn += primitiveCount;
         }
         public void DrawPrimitives(PrimitiveType type, int startVertex, int primitiveCount) { PrimitivesDrawn += primitiveCount; }
-        public void DrawUserPrimitives<T>(PrimitiveType type, T[] vertices, int offset, int primitiveCount) where T : struct
-        {
-            PrimitivesDrawn += primitiveCount;
-        }
         public void SetRenderTarget(int index, RenderTarget2D target) { m_targets[index] = target; }
-        public RenderTarget2D GetRenderTarget(int index) { return m_targets[index]; }
         public void ResolveRenderTarget(int index) { }
         public void Dispose() { }
     }
@@ -235,20 +213,9 @@ namespace Microsoft.Xna.Framework.Graphics
         public string Name { get; private set; }
         public object Value { get; private set; }
         internal EffectParameter(string name) { Name = name; }
-        public void SetValue(bool v) { Value = v; }
-        public void SetValue(int v) { Value = v; }
-        public void SetValue(float v) { Value = v; }
-        public void SetValue(Vector2 v) { Value = v; }
-        public void SetValue(Vector3 v) { Value = v; }
         public void SetValue(Vector4 v) { Value = v; }
         public void SetValue(Matrix v) { Value = v; }
-        public void SetValue(Quaternion v) { Value = v; }
         public void SetValue(Texture v) { Value = v; }
-        public void SetValue(Matrix[] v) { Value = v; }
-        public float GetValueSingle() { return (float)Value; }
-        public Vector3 GetValueVector3() { return (Vector3)Value; }
-        public Vector4 GetValueVector4() { return (Vector4)Value; }
-        public Matrix GetValueMatrix() { return (Matrix)Value; }
     }
 
     /// <summary>Any name gives a parameter, made on first use, that keeps the value set on it.</summary>
@@ -270,10 +237,9 @@ namespace Microsoft.Xna.Framework.Graphics
     public class EffectPass
     {
         public string Name { get; private set; }
-        public bool IsActive { get; private set; }
         internal EffectPass(string name) { Name = name; }
-        public void Begin() { IsActive = true; }
-        public void End() { IsActive = false; }
+        public void Begin() { }
+        public void End() { }
     }
 
     public class EffectTechnique
@@ -288,15 +254,14 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public EffectParameterCollection Parameters { get; private set; }
         public EffectTechnique CurrentTechnique { get; set; }
-        public bool IsActive { get; private set; }
         public Effect(GraphicsDevice device)
         {
             GraphicsDevice = device;
             Parameters = new EffectParameterCollection();
             CurrentTechnique = new EffectTechnique("Default");
         }
-        public void Begin() { IsActive = true; }
-        public void End() { IsActive = false; }
+        public void Begin() { }
+        public void End() { }
         public void CommitChanges() { }
     }
 
@@ -308,10 +273,9 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class ModelMesh
     {
-        public string Name;
         public VertexBuffer VertexBuffer;
+
         public IndexBuffer IndexBuffer;
-        public BoundingSphere BoundingSphere;
         public List<ModelMeshPart> MeshParts = new List<ModelMeshPart>();
     }
 

@@ -36,8 +36,6 @@ namespace Microsoft.Xna.Framework.Input
         private readonly Keys[] m_pressed;
         public KeyboardState(params Keys[] keys) { m_pressed = (Keys[])keys.Clone(); }
         public bool IsKeyDown(Keys key) { return m_pressed != null && Array.IndexOf(m_pressed, key) >= 0; }
-        public bool IsKeyUp(Keys key) { return !IsKeyDown(key); }
-        public ButtonState this[Keys key] { get { return IsKeyDown(key) ? ButtonState.Pressed : ButtonState.Released; } }
         public Keys[] GetPressedKeys() { return m_pressed == null ? new Keys[0] : (Keys[])m_pressed.Clone(); }
     }
 

@@ -28,27 +28,10 @@ namespace Microsoft.Xna.Framework
         }
 
         public static Matrix Identity { get { return new Matrix(SN.Matrix4x4.Identity); } }
-        public Vector3 Translation
-        {
-            get { return new Vector3(M41, M42, M43); }
-            set { M41 = value.X; M42 = value.Y; M43 = value.Z; }
-        }
-        public Vector3 Forward { get { return new Vector3(-M31, -M32, -M33); } }
-        public Vector3 Up { get { return new Vector3(M21, M22, M23); } }
-        public Vector3 Right { get { return new Vector3(M11, M12, M13); } }
 
         public static Matrix CreateTranslation(Vector3 v) { return new Matrix(SN.Matrix4x4.CreateTranslation(v.Num)); }
-        public static Matrix CreateTranslation(float x, float y, float z) { return CreateTranslation(new Vector3(x, y, z)); }
         public static Matrix CreateScale(Vector3 v) { return new Matrix(SN.Matrix4x4.CreateScale(v.Num)); }
-        public static Matrix CreateScale(float f) { return new Matrix(SN.Matrix4x4.CreateScale(f)); }
-        public static Matrix CreateRotationX(float a) { return new Matrix(SN.Matrix4x4.CreateRotationX(a)); }
-        public static Matrix CreateRotationY(float a) { return new Matrix(SN.Matrix4x4.CreateRotationY(a)); }
-        public static Matrix CreateRotationZ(float a) { return new Matrix(SN.Matrix4x4.CreateRotationZ(a)); }
         public static Matrix CreateFromQuaternion(Quaternion q) { return new Matrix(SN.Matrix4x4.CreateFromQuaternion(q.Num)); }
-        public static Matrix CreateLookAt(Vector3 eye, Vector3 target, Vector3 up)
-        {
-            return new Matrix(SN.Matrix4x4.CreateLookAt(eye.Num, target.Num, up.Num));
-        }
         public static Matrix CreatePerspectiveFieldOfView(float fov, float aspect, float near, float far)
         {
             return new Matrix(SN.Matrix4x4.CreatePerspectiveFieldOfView(fov, aspect, near, far));
@@ -74,16 +57,11 @@ namespace Microsoft.Xna.Framework
     {
         public float X, Y, Z, W;
         public Quaternion(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
-        public Quaternion(Vector3 v, float w) { X = v.X; Y = v.Y; Z = v.Z; W = w; }
         internal Quaternion(SN.Quaternion q) { X = q.X; Y = q.Y; Z = q.Z; W = q.W; }
         internal SN.Quaternion Num { get { return new SN.Quaternion(X, Y, Z, W); } }
 
         public static Quaternion Identity { get { return new Quaternion(0, 0, 0, 1); } }
-        public float Length() { return Num.Length(); }
-        public void Normalize() { this = Normalize(this); }
         public static Quaternion Normalize(Quaternion q) { return new Quaternion(SN.Quaternion.Normalize(q.Num)); }
-        public static Quaternion Conjugate(Quaternion q) { return new Quaternion(-q.X, -q.Y, -q.Z, q.W); }
-        public static Quaternion Inverse(Quaternion q) { return new Quaternion(SN.Quaternion.Inverse(q.Num)); }
         public static Quaternion CreateFromAxisAngle(Vector3 axis, float angle)
         {
             return new Quaternion(SN.Quaternion.CreateFromAxisAngle(axis.Num, angle));
@@ -104,8 +82,6 @@ namespace Microsoft.Xna.Framework
         public static Quaternion Multiply(Quaternion a, Quaternion b) { return new Quaternion(a.Num * b.Num); }
         public static Quaternion operator *(Quaternion a, Quaternion b) { return Multiply(a, b); }
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return new Quaternion(SN.Quaternion.Slerp(a.Num, b.Num, t)); }
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return new Quaternion(SN.Quaternion.Lerp(a.Num, b.Num, t)); }
-        public static float Dot(Quaternion a, Quaternion b) { return SN.Quaternion.Dot(a.Num, b.Num); }
         public static bool operator ==(Quaternion a, Quaternion b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
         public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
         public bool Equals(Quaternion other) { return this == other; }

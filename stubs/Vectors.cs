@@ -7,22 +7,10 @@ namespace Microsoft.Xna.Framework
     public static class MathHelper
     {
         public const float Pi = (float)Math.PI;
-        public const float TwoPi = (float)(Math.PI * 2);
         public const float PiOver2 = (float)(Math.PI / 2);
         public const float PiOver3 = (float)(Math.PI / 3);
-        public const float PiOver4 = (float)(Math.PI / 4);
-        public const float E = (float)Math.E;
-        public static float ToRadians(float degrees) { return degrees * (Pi / 180f); }
-        public static float ToDegrees(float radians) { return radians * (180f / Pi); }
         public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * t; }
-        public static float Min(float a, float b) { return a < b ? a : b; }
-        public static float Max(float a, float b) { return a > b ? a : b; }
-        public static float SmoothStep(float a, float b, float t)
-        {
-            t = Clamp(t, 0f, 1f);
-            return Lerp(a, b, t * t * (3f - 2f * t));
-        }
     }
 
     [Serializable]
@@ -30,14 +18,11 @@ namespace Microsoft.Xna.Framework
     {
         public float X, Y;
         public Vector2(float x, float y) { X = x; Y = y; }
-        public Vector2(float value) { X = Y = value; }
         public static Vector2 Zero { get { return new Vector2(); } }
-        public static Vector2 One { get { return new Vector2(1f); } }
         public float LengthSquared() { return X * X + Y * Y; }
         public float Length() { return (float)Math.Sqrt(LengthSquared()); }
         public void Normalize() { float l = Length(); if (l > 0) { X /= l; Y /= l; } }
         public static float DistanceSquared(Vector2 a, Vector2 b) { return (a - b).LengthSquared(); }
-        public static float Distance(Vector2 a, Vector2 b) { return (a - b).Length(); }
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
         public static Vector2 operator -(Vector2 a) { return new Vector2(-a.X, -a.Y); }
@@ -58,28 +43,20 @@ namespace Microsoft.Xna.Framework
         public float X, Y, Z;
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
         public Vector3(float value) { X = Y = Z = value; }
-        public Vector3(Vector2 xy, float z) { X = xy.X; Y = xy.Y; Z = z; }
 
         internal Vector3(SN.Vector3 v) { X = v.X; Y = v.Y; Z = v.Z; }
         internal SN.Vector3 Num { get { return new SN.Vector3(X, Y, Z); } }
 
         public static Vector3 Zero { get { return new Vector3(); } }
-        public static Vector3 One { get { return new Vector3(1f); } }
         public static Vector3 UnitX { get { return new Vector3(1, 0, 0); } }
         public static Vector3 UnitY { get { return new Vector3(0, 1, 0); } }
         public static Vector3 UnitZ { get { return new Vector3(0, 0, 1); } }
-        public static Vector3 Up { get { return new Vector3(0, 1, 0); } }
         public static Vector3 Down { get { return new Vector3(0, -1, 0); } }
-        public static Vector3 Right { get { return new Vector3(1, 0, 0); } }
-        public static Vector3 Left { get { return new Vector3(-1, 0, 0); } }
-        public static Vector3 Forward { get { return new Vector3(0, 0, -1); } }
-        public static Vector3 Backward { get { return new Vector3(0, 0, 1); } }
 
         public float LengthSquared() { return X * X + Y * Y + Z * Z; }
         public float Length() { return (float)Math.Sqrt(LengthSquared()); }
         public void Normalize() { this = Normalize(this); }
         public static Vector3 Normalize(Vector3 v) { float l = v.Length(); return l > 0 ? v / l : v; }
-        public static void Normalize(ref Vector3 v, out Vector3 result) { result = Normalize(v); }
 
         public static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
         public static void Dot(ref Vector3 a, ref Vector3 b, out float result) { result = Dot(a, b); }
@@ -96,12 +73,7 @@ namespace Microsoft.Xna.Framework
             t = MathHelper.Clamp(t, 0f, 1f);
             return Lerp(a, b, t * t * (3f - 2f * t));
         }
-        public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z)); }
-        public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z)); }
-        public static Vector3 Negate(Vector3 v) { return -v; }
         public static Vector3 Transform(Vector3 v, Matrix m) { return new Vector3(SN.Vector3.Transform(v.Num, m.Num)); }
-        public static void Transform(ref Vector3 v, ref Matrix m, out Vector3 result) { result = Transform(v, m); }
-        public static Vector3 TransformNormal(Vector3 v, Matrix m) { return new Vector3(SN.Vector3.TransformNormal(v.Num, m.Num)); }
         public static Vector3 Transform(Vector3 v, Quaternion q) { return new Vector3(SN.Vector3.Transform(v.Num, q.Num)); }
         public static void Transform(ref Vector3 v, ref Quaternion q, out Vector3 result) { result = Transform(v, q); }
 
@@ -110,7 +82,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator -(Vector3 a) { return new Vector3(-a.X, -a.Y, -a.Z); }
         public static Vector3 operator *(Vector3 a, float f) { return new Vector3(a.X * f, a.Y * f, a.Z * f); }
         public static Vector3 operator *(float f, Vector3 a) { return a * f; }
-        public static Vector3 operator *(Vector3 a, Vector3 b) { return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z); }
         public static Vector3 operator /(Vector3 a, float f) { return new Vector3(a.X / f, a.Y / f, a.Z / f); }
         public static bool operator ==(Vector3 a, Vector3 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -126,7 +97,6 @@ namespace Microsoft.Xna.Framework
         public float X, Y, Z, W;
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
         public Vector4(float value) { X = Y = Z = W = value; }
-        public Vector4(Vector3 v, float w) { X = v.X; Y = v.Y; Z = v.Z; W = w; }
         public static bool operator ==(Vector4 a, Vector4 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W; }
         public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
         public bool Equals(Vector4 other) { return this == other; }
@@ -140,7 +110,6 @@ namespace Microsoft.Xna.Framework
     {
         public int X, Y;
         public Point(int x, int y) { X = x; Y = y; }
-        public static Point Zero { get { return new Point(); } }
         public static bool operator ==(Point a, Point b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Point a, Point b) { return !(a == b); }
         public bool Equals(Point other) { return this == other; }
@@ -154,18 +123,12 @@ namespace Microsoft.Xna.Framework
     {
         public int X, Y, Width, Height;
         public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
-        public static Rectangle Empty { get { return new Rectangle(); } }
         public int Left { get { return X; } }
         public int Right { get { return X + Width; } }
         public int Top { get { return Y; } }
         public int Bottom { get { return Y + Height; } }
-        public Point Location { get { return new Point(X, Y); } set { X = value.X; Y = value.Y; } }
-        public Point Center { get { return new Point(X + Width / 2, Y + Height / 2); } }
         public bool Contains(int x, int y) { return x >= X && x < X + Width && y >= Y && y < Y + Height; }
         public bool Contains(Point p) { return Contains(p.X, p.Y); }
-        public bool Contains(Rectangle r) { return r.X >= X && r.Y >= Y && r.Right <= Right && r.Bottom <= Bottom; }
-        public bool Intersects(Rectangle r) { return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom; }
-        public void Offset(int dx, int dy) { X += dx; Y += dy; }
         public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }
         public bool Equals(Rectangle other) { return this == other; }
