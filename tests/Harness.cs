@@ -80,6 +80,23 @@ namespace Tests
             Frames(1);
         }
 
+        /// <summary>What the game writes to the console while the action runs.</summary>
+        public static string ConsoleOf(System.Action action)
+        {
+            TextWriter console = System.Console.Out;
+            StringWriter log = new StringWriter();
+            System.Console.SetOut(log);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
         /// <summary>What was written to the screen since the last call.</summary>
         public string Shown()
         {

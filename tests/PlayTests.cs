@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -373,21 +372,14 @@ namespace Tests
             h.Frames(25 * 60);
             Assert.Equal(5, Knowledge.Singleton.TrucksFinished);
 
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
+            string log = Harness.ConsoleOf(() =>
             {
                 h.Press(Keys.LeftAlt, Keys.N);
                 h.Press(Keys.LeftAlt, Keys.F);
                 h.Press(Keys.LeftAlt, Keys.D1);
                 h.Press(Keys.LeftAlt, Keys.D2);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains(depot.Name + Environment.NewLine + "Position is at", log.ToString());
+            });
+            Assert.Contains(depot.Name + Environment.NewLine + "Position is at", log);
         }
     }
 }

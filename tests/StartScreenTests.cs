@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
@@ -116,21 +115,14 @@ namespace Tests
         public void AltWithIJKMMovesAndPrintsTheDebugCoords()
         {
             Harness h = Harness.Start();
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
+            StartState.DebugX = StartState.DebugY = 0;
+            string log = Harness.ConsoleOf(() =>
             {
-                StartState.DebugX = StartState.DebugY = 0;
                 h.Press(Keys.LeftAlt, Keys.I);
                 h.Press(Keys.LeftAlt, Keys.K);
                 h.Press(Keys.I);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Equal("Debug coords (0,-1)" + Environment.NewLine + "Debug coords (1,-1)" + Environment.NewLine, log.ToString());
+            });
+            Assert.Equal("Debug coords (0,-1)" + Environment.NewLine + "Debug coords (1,-1)" + Environment.NewLine, log);
         }
     }
 }
