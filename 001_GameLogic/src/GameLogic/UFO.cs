@@ -263,8 +263,8 @@ namespace GameLogic
 
 		private void ValidateTruckTarget()
 		{
-			// A truck that has become safe is let go, and a saucer in the middle of an abduction
-			// goes back to normal behaviour.
+			// A truck that has become safe or left the game is let go, and a saucer in the middle
+			// of an abduction goes back to normal behaviour.
 			if (m_truckTargeted != null)
 			{
 				if (m_truckTargeted.HasFlag(Object.FlagTypes.TruckIsSafe) || !m_truckTargeted.Live)

@@ -312,7 +312,7 @@ namespace GameLogic
 			// Check if we have a target
 			if (m_truckTargeted != null)
 			{
-				// If this truck has gone safe, drop it
+				// If this truck has gone safe or left the game, drop it
 				if (m_truckTargeted.HasFlag(FlagTypes.TruckIsSafe) || !m_truckTargeted.Live)
 				{
 					Knowledge.Singleton.RemoveTargetedTruck(m_truckTargeted);
