@@ -216,6 +216,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewWaveOfTenComesFiveSecondsAfterTheUfosAreGone()
+        {
+            Harness h = Harness.Play();
+            foreach (UFO ufo in Live<UFO>())
+                Simulation.Singleton.Remove(ufo);
+            h.Frames(4 * 60);
+            Assert.Equal(0, Knowledge.Singleton.NumUFOs);
+            h.Frames(2 * 60);
+            Assert.Equal(10, Knowledge.Singleton.NumUFOs);
+        }
+
+        [Fact]
         public void UfoKillsPayByKindOnlyWhenAHovertankFired()
         {
             Harness h = Harness.Play();
