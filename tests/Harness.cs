@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using StateManager;
@@ -78,6 +79,14 @@ namespace Tests
             Frames(1);
             Mouse.SetButton(button, ButtonState.Released);
             Frames(1);
+        }
+
+        /// <summary>The units of a kind that are in the game and can be selected.</summary>
+        public static T[] Live<T>() where T : GameLogic.Object
+        {
+            return ((System.Collections.Generic.List<GameLogic.ISelectable>)typeof(GameLogic.Simulation)
+                .GetField("m_Selectables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(GameLogic.Simulation.Singleton)).OfType<T>().ToArray();
         }
 
         /// <summary>What the game writes to the console while the action runs.</summary>

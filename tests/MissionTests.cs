@@ -12,14 +12,6 @@ namespace Tests
 {
     public class MissionTests
     {
-        static T[] Live<T>() where T : GameLogic.Object
-        {
-            List<ISelectable> all = (List<ISelectable>)typeof(Simulation)
-                .GetField("m_Selectables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(Simulation.Singleton);
-            return all.OfType<T>().ToArray();
-        }
-
         // The shop lists Basic Gun, Basic Beam Gun, Medium Plasma Gun and EMP cannon, 40 pixels apart.
         static readonly Point BasicBeamGun = new Point(544, 202);
         static readonly Point RightMount = new Point(342, 317);
@@ -58,7 +50,7 @@ namespace Tests
         public void PowerStationsAreArmedWithCrystalsAndFireAtUfos()
         {
             Harness h = Harness.Play();
-            TowerQuad station = Live<TowerQuad>().First();
+            TowerQuad station = Harness.Live<TowerQuad>().First();
             HoverTank tank = (HoverTank)PlayState.Singleton.GetAvatar();
             tank.GetObject().Position = station.GetObject().Position + new Vector3(40, 0, 0);
             h.Frames(2);
@@ -96,7 +88,7 @@ namespace Tests
         public void AConvoyIsTenTrucksFiveSecondsApartWithThreeEscortsAndArrivalsAreDelivered()
         {
             Harness h = Harness.Play();
-            Assert.Equal(3, Live<EscortTruck>().Length);
+            Assert.Equal(3, Harness.Live<EscortTruck>().Length);
             int launched = Knowledge.Singleton.TrucksLaunched;
             h.Frames(5 * 60);
             Assert.Equal(launched + 1, Knowledge.Singleton.TrucksLaunched);
@@ -104,7 +96,7 @@ namespace Tests
             Assert.Equal(10, Knowledge.Singleton.TrucksLaunched);
             Assert.Contains("Escort the convoy of trucks", h.Shown());
 
-            Truck truck = Live<Truck>().Last();
+            Truck truck = Harness.Live<Truck>().Last();
             truck.GetObject().Position = Knowledge.Singleton.SecondaryTruckDepot.GetObject().Position + new Vector3(30, 0, 0);
             h.Frames(2);
             Assert.False(truck.Live);
@@ -134,14 +126,14 @@ namespace Tests
             // The convoy counts as cleared once none of its trucks is left; the fourth brings
             // hovertank escorts for the next.
             h.Frames(46 * 60);
-            int tanks = Live<HoverTank>().Length;
+            int tanks = Harness.Live<HoverTank>().Length;
             foreach (Truck t in Knowledge.Singleton.GetTrucks().ToArray())
                 Simulation.Singleton.Remove(t);
             h.Frames(3);
             Assert.Contains("We only need one more", h.Shown());
             h.Press(Keys.Enter);
             Assert.True(GameLogic.Scenario.m_bOverPower);
-            Assert.Equal(tanks + 3, Live<HoverTank>().Length);
+            Assert.Equal(tanks + 3, Harness.Live<HoverTank>().Length);
 
             StartState.MaxScore = 100;
             PlayerData.Singleton.Credits = 3000;
@@ -164,7 +156,7 @@ namespace Tests
         /// <summary>A lone truck and a UFO beside it near the UFOs' base; a UFO claims only a lone last truck.</summary>
         static Truck Abduction(Harness h)
         {
-            foreach (GameLogic.Object o in Live<UFO>().Concat<GameLogic.Object>(Live<Truck>()))
+            foreach (GameLogic.Object o in Harness.Live<UFO>().Concat<GameLogic.Object>(Harness.Live<Truck>()))
                 Simulation.Singleton.Remove(o);
             h.Frames(1);
             Truck truck = new Truck();
@@ -186,7 +178,7 @@ namespace Tests
             for (int i = 0; i < 30 * 60 && truck.GetObject().Position.Y < 10; i++)
                 h.Frames(1);
             Assert.Contains("MAYDAY: Truck is being intercepted", h.Shown());
-            foreach (UFO abductor in Live<UFO>())
+            foreach (UFO abductor in Harness.Live<UFO>())
                 abductor.OnDamage(100, PlayState.Singleton.GetAvatar());
             h.Frames(2);
             Assert.Contains("Truck was rescued", h.Shown());
@@ -219,7 +211,7 @@ namespace Tests
         public void ANewWaveOfTenComesFiveSecondsAfterTheUfosAreGone()
         {
             Harness h = Harness.Play();
-            foreach (UFO ufo in Live<UFO>())
+            foreach (UFO ufo in Harness.Live<UFO>())
                 Simulation.Singleton.Remove(ufo);
             h.Frames(4 * 60);
             Assert.Equal(0, Knowledge.Singleton.NumUFOs);
@@ -232,7 +224,7 @@ namespace Tests
         {
             Harness h = Harness.Play();
             GameLogic.Object tank = PlayState.Singleton.GetAvatar();
-            GameLogic.Object escort = Live<EscortTruck>().First();
+            GameLogic.Object escort = Harness.Live<EscortTruck>().First();
             MotorizedObject[] ufos = { new UFO(), new UFOYellow(), new UFOLarge(), new UFO() };
             GameLogic.Object[] shooters = { tank, tank, tank, escort };
             float[] pay = { 50, 60, 1000, 0 };
@@ -252,7 +244,7 @@ namespace Tests
         {
             Harness h = Harness.Play();
             PlayerData.Singleton.Credits = 1500;
-            PlayState.Singleton.GetAvatar().OnDamage(1000, Live<EscortTruck>().First());
+            PlayState.Singleton.GetAvatar().OnDamage(1000, Harness.Live<EscortTruck>().First());
             h.Frames(1);
             Assert.Contains("Your hovertank was destroyed", h.Shown());
             h.Frames(9 * 60);

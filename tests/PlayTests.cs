@@ -56,14 +56,6 @@ namespace Tests
             foreach (Keys k in held) Keyboard.SetKey(k, false);
         }
 
-        static T[] Live<T>() where T : GameLogic.Object
-        {
-            List<ISelectable> all = (List<ISelectable>)typeof(Simulation)
-                .GetField("m_Selectables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(Simulation.Singleton);
-            return all.OfType<T>().ToArray();
-        }
-
         [Fact]
         public void BriefingThenTheTacticalTipEachCloseAndPlayGoesOn()
         {
@@ -173,7 +165,7 @@ namespace Tests
             h.Click(pTank.X, pTank.Y);
             Assert.True(PlayState.Singleton.IsSelected(tank));
 
-            EscortTruck escort = Live<EscortTruck>()[0];
+            EscortTruck escort = Harness.Live<EscortTruck>()[0];
             Point pEscort = Screen(escort.GetObject().Position);
             Keyboard.SetKey(Keys.LeftShift, true);
             h.Click(pEscort.X, pEscort.Y);
@@ -189,7 +181,7 @@ namespace Tests
             Assert.Contains("1 unit selected", h.Shown());
             Assert.True(PlayState.Singleton.IsSelected(tank));
             Assert.False(PlayState.Singleton.IsSelected(escort));
-            Assert.DoesNotContain(Live<GameLogic.Object>(), o => o != tank && PlayState.Singleton.IsSelected(o));
+            Assert.DoesNotContain(Harness.Live<GameLogic.Object>(), o => o != tank && PlayState.Singleton.IsSelected(o));
         }
 
         [Fact]
@@ -198,8 +190,8 @@ namespace Tests
             Harness h = Tactical();
             Mouse.Scroll(-100000);
             h.Frames(2);
-            EscortTruck[] escorts = Live<EscortTruck>();
-            Truck truck = Live<Truck>().First();
+            EscortTruck[] escorts = Harness.Live<EscortTruck>();
+            Truck truck = Harness.Live<Truck>().First();
             foreach (GameLogic.Object o in escorts.Concat(new GameLogic.Object[] { truck }))
             {
                 Point p = Screen(o.GetObject().Position);
@@ -352,13 +344,13 @@ namespace Tests
             Keyboard.SetKey(Keys.W, false);
             Assert.NotEqual(vBefore, tank.GetObject().Position);
 
-            int towers = Live<Tower>().Length, buildings = Live<RandomBuilding>().Length;
+            int towers = Harness.Live<Tower>().Length, buildings = Harness.Live<RandomBuilding>().Length;
             Mouse.SetPosition(300, 200);
             h.Press(Keys.LeftAlt, Keys.D);
             h.Press(Keys.LeftAlt, Keys.A);
             h.Press(Keys.LeftAlt, Keys.B);
-            Assert.Equal(towers + 1, Live<Tower>().Length);
-            Assert.Equal(buildings + 2, Live<RandomBuilding>().Length);
+            Assert.Equal(towers + 1, Harness.Live<Tower>().Length);
+            Assert.Equal(buildings + 2, Harness.Live<RandomBuilding>().Length);
 
             // A selected depot sends five trucks to the far depot: from the far depot itself they
             // arrive at once.
