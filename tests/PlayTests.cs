@@ -270,7 +270,9 @@ namespace Tests
             h.Press(Keys.Escape);
             h.Press(Keys.LeftControl, Keys.X);
             h.Frames(1);
-            Assert.Contains("UI/ButtonStart", h.Shown());
+            string s = h.Shown();
+            Assert.Contains("UI/ButtonStart", s);
+            Assert.Contains("High score of the Day 700", s);
         }
 
         [Fact]

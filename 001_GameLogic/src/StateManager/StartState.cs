@@ -175,7 +175,7 @@ namespace StateManager
         {
             if (MaxScore > 0)
             {
-                m_xnastringHighScore.SetString("High score of the Day " + PlayerData.Singleton.Credits.ToString(), Color.Yellow);
+                m_xnastringHighScore.SetString("High score of the Day " + MaxScore.ToString(), Color.Yellow);
             }
 
             XNAGame.Global.Add(m_Background);
