@@ -94,6 +94,12 @@ namespace Tests
             Vector3 forward = camera.GetCameraForward();
             Assert.Equal(1f, Vector3.Dot(ray.Direction, forward), 4);
             Assert.Equal(0f, Vector3.Distance(ray.Position, camera.Position), 3);
+
+            // A point on the ray through a pixel is drawn back at that pixel.
+            ray = camera.CreateRayFromPos(600, 150);
+            Vector3 vScreen = camera.WorldToScreen(ray.Position + ray.Direction * 20);
+            Assert.Equal(600f, vScreen.X, 1);
+            Assert.Equal(150f, vScreen.Y, 1);
         }
 
         class RampTerrain : XNATerrain

@@ -28,7 +28,9 @@ namespace XNAEngine
             {
                 m_effect = loader.Load<Effect>(m_Asset);
                 // The target matches the viewport size when loaded, so it must be loaded again
-                // after the viewport changes.
+                // after the viewport changes; the old target and batch are released first.
+                if (m_rendertarget != null) m_rendertarget.Dispose();
+                if (m_spritebatch != null) m_spritebatch.Dispose();
                 m_rendertarget = new RenderTarget2D(device, device.Viewport.Width,
                     device.Viewport.Height, 1, device.DisplayMode.Format);
                 m_spritebatch = new SpriteBatch(device);
@@ -52,7 +54,8 @@ namespace XNAEngine
             device.ResolveRenderTarget(0);
             device.SetRenderTarget(0, null);
             m_effect.Begin();
-            m_spritebatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred,
+            // Immediate mode draws inside each pass, so the effect applies to the sprite.
+            m_spritebatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate,
                 SaveStateMode.SaveState);
             foreach (EffectPass pass in m_effect.CurrentTechnique.Passes)
             {

@@ -61,13 +61,13 @@ namespace XNAEngine
 
         /// <summary>
         /// Picks a reference up axis that is not nearly parallel to v, using X when v lies close to
-        /// +Y.
+        /// +Y or -Y.
         /// </summary>
         public static Vector3 CreateUp(Vector3 v)
         {
             v.Normalize();
 
-            if ((v - Vector3.UnitY).LengthSquared() < 0.1f)
+            if ((v - Vector3.UnitY).LengthSquared() < 0.1f || (v + Vector3.UnitY).LengthSquared() < 0.1f)
                 return Vector3.UnitX;
             return Vector3.UnitY;
         }

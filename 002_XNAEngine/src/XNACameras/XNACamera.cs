@@ -60,7 +60,7 @@ namespace XNAEngine.XNACameras
             // Calculate and apply the new orientation.
             Vector3 axis2 = Vector3.Transform(axis, Matrix.CreateFromQuaternion(Rotation));
             Quaternion rot1 = Quaternion.CreateFromAxisAngle(axis2, angle);
-            Position = Vector3.Transform(target - Position, Matrix.CreateFromQuaternion(rot1));
+            Position = target + Vector3.Transform(Position - target, Matrix.CreateFromQuaternion(rot1));
 
             // Set the eye position and target.
             Rotate(axis, angle);
@@ -130,10 +130,9 @@ namespace XNAEngine.XNACameras
         {
             #region Shader test
             Matrix wv = World * View;
-            Vector3 vp = Vector3.Transform(vPos + Vector3.UnitX, wv);
+            Vector3 vp = Vector3.Transform(vPos, wv);
 
-            // Offsets the point by one X unit before projecting.
-            vp.X = (1.0f - vp.X * Projection.M11) / vp.Z * Viewport.Width / 2.0f + Viewport.Width / 2.0f;
+            vp.X = (0.0f - vp.X * Projection.M11) / vp.Z * Viewport.Width / 2.0f + Viewport.Width / 2.0f;
             vp.Y = (0.0f + vp.Y * Projection.M22) / vp.Z * Viewport.Height / 2.0f + Viewport.Height / 2.0f;
 
             return vp;

@@ -62,13 +62,15 @@ namespace XNAEngine.XNAObjects
         public void Render(GraphicsDevice device)
         {
             device.Vertices[0].SetSource(m_vertexbuffer, 0, VertexPositionColorTexture.SizeInBytes);
-            device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+            VertexDeclaration declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+            device.VertexDeclaration = declaration;
             for (int i = 0; i < 6; i++)
             {
                 m_shader.Effect.Parameters["Texture"].SetValue(m_textures[i]);
                 m_shader.Effect.CommitChanges();
                 device.DrawPrimitives(PrimitiveType.TriangleStrip, i * 4, 2);
             }
+            declaration.Dispose();
         }
     }
 }

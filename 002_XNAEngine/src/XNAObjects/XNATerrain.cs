@@ -154,11 +154,10 @@ namespace XNAEngine.XNAObjects
         public void UpdateLODs()
         {
             Vector3 vPosition = XNACameras.XNACameraManager.ActiveCamera.Position;
-            // Camera X and Y are turned into patch indices with no fSize/2 shift. Patch origins
-            // are shifted by -fSize/2, so the index only matches the patch grid when that shift is
-            // zero. Negative results are dropped by SetLOD.
-            int iHighDetail = (int)((vPosition.X * m_iPatchesPerSide) / m_fSize);
-            int iHighDetailY = (int)((vPosition.Y * m_iPatchesPerSide) / m_fSize);
+            // Camera X and Z are shifted by fSize/2, as the patch origins are, and turned into patch
+            // indices. Results outside the grid are dropped by SetLOD.
+            int iHighDetail = (int)(((vPosition.X + m_fSize / 2) * m_iPatchesPerSide) / m_fSize);
+            int iHighDetailY = (int)(((vPosition.Z + m_fSize / 2) * m_iPatchesPerSide) / m_fSize);
 
             // Only the LOD value changes here. The patch buffers are not rebuilt in this method.
             SetLOD(iHighDetail, iHighDetailY, 4);
@@ -249,9 +248,9 @@ namespace XNAEngine.XNAObjects
 
             while (fDist > 0)
             {
-                // The Z sample is one row before the floored position. Samples outside the map
+                // Samples at the floored position, as GetHeightAt does. Samples outside the map
                 // read as 0, so off-map the ray only counts as hitting once it is below height 0.
-                if (GetHeightmapValue((int)(System.Math.Floor(fOldX)), (int)(System.Math.Floor(fOldZ)) - 1) > fOldY)
+                if (GetHeightmapValue((int)(System.Math.Floor(fOldX)), (int)(System.Math.Floor(fOldZ))) > fOldY)
                 {
                     // Converts the first position found under the ground back to world space. It
                     // is not refined between steps, so the hit can be off by up to one step.
@@ -527,6 +526,9 @@ namespace XNAEngine.XNAObjects
 
             public void ResetResources()
             {
+                if (m_vertexbuffer != null) m_vertexbuffer.Dispose();
+                if (m_indexbuffer != null) m_indexbuffer.Dispose();
+                if (m_indexbufferBorder != null) m_indexbufferBorder.Dispose();
                 m_vertexbuffer = null;
                 m_indexbuffer = null;
                 m_indexbufferBorder = null;
@@ -824,7 +826,8 @@ namespace XNAEngine.XNAObjects
                 GraphicsDevice device = m_Terrain.m_device;
 
                 device.Vertices[0].SetSource(m_vertexbuffer, 0, VertexPositionColorTexture.SizeInBytes);
-                device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+                VertexDeclaration declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+                device.VertexDeclaration = declaration;
 
                 device.Indices = m_indexbuffer;
                 // Strip primitive count is the index count minus 2.
@@ -847,6 +850,7 @@ namespace XNAEngine.XNAObjects
                         0, 
                         m_iTotalIndicesBorder / 3);
                 }
+                declaration.Dispose();
             }
 
             /// <summary>

@@ -48,8 +48,10 @@ namespace XNAEngine.XNAObjects
         public void Render(GraphicsDevice device)
         {
             device.Vertices[0].SetSource(m_vertexbuffer, 0, VertexPositionColorTexture.SizeInBytes);
-            device.VertexDeclaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+            VertexDeclaration declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
+            device.VertexDeclaration = declaration;
             device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
+            declaration.Dispose();
         }
     }
 
