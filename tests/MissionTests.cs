@@ -31,6 +31,11 @@ namespace Tests
             h.Click(RightMount.X, RightMount.Y);
             h.Click(Install.X, Install.Y);
             Assert.Contains("Not enough credits for Basic Beam Gun", h.Shown());
+            // A message over the hangar pauses it; once it closes, choosing the item brings Install back.
+            XNAGame.Global.PushState(new MessageState("Hold on"));
+            h.Frames(1);
+            h.Press(Keys.Enter);
+            h.Click(BasicBeamGun.X, BasicBeamGun.Y);
 
             PlayerData.Singleton.Credits = 600;
             h.Click(Install.X, Install.Y);
@@ -153,7 +158,30 @@ namespace Tests
             Assert.Contains("High score of the Day 3000", h.Shown());
         }
 
-        /// <summary>A lone truck and a UFO beside it near the UFOs' base; a UFO claims only a lone last truck.</summary>
+        [Theory]
+        [InlineData(typeof(UFO))]
+        [InlineData(typeof(UFOLarge))]
+        [InlineData(typeof(UFOYellow))]
+        public void UfosClaimEveryTruckNotOnlyTheFirst(Type kind)
+        {
+            Harness h = Harness.Play();
+            Abduction(h);
+            foreach (UFO o in Harness.Live<UFO>())
+                Simulation.Singleton.Remove(o);
+            Truck second = new Truck();
+            second.GetObject().Position = Knowledge.Singleton.UFOSpawnPoint + new Vector3(-40, 0, 40);
+            Simulation.Singleton.Add(second);
+            for (int i = 0; i < 3; i++)
+            {
+                GameLogic.Object ufo = (GameLogic.Object)Activator.CreateInstance(kind);
+                ufo.GetObject().Position = Knowledge.Singleton.UFOSpawnPoint + new Vector3(-60, 0, 20 * i);
+                Simulation.Singleton.Add(ufo);
+            }
+            h.Frames(60);
+            Assert.Contains(second, Knowledge.Singleton.GetTargetedTrucks());
+        }
+
+        /// <summary>A lone truck and a UFO beside it near the UFOs' base.</summary>
         static Truck Abduction(Harness h)
         {
             foreach (GameLogic.Object o in Harness.Live<UFO>().Concat<GameLogic.Object>(Harness.Live<Truck>()))

@@ -85,6 +85,8 @@ namespace Tests
             h.Frames(60);
             Keyboard.SetKey(Keys.W, false);
             Assert.True(Vector3.Distance(vStart, tank.Position) > 5);
+            // The camera follows 7.5 behind and 2.5 above the tank.
+            Assert.Equal(7.906f, Vector3.Distance(XNACameraManager.GetCamera("Avatar").Position, tank.Position), 2);
 
             Quaternion qHeading = tank.Rotation;
             Keyboard.SetKey(Keys.A, true);

@@ -126,7 +126,7 @@ namespace GameLogic
                             fTheta = fAngle;
                         }
 
-                        Quaternion qNew = Quaternion.CreateFromAxisAngle(vCrossOut, fTheta);
+                        Quaternion qNew = Quaternion.CreateFromAxisAngle(Vector3.Normalize(vCrossOut), fTheta);
 
                         Vector3.Transform(ref m_vDir, ref qNew, out m_vDir);
                     }

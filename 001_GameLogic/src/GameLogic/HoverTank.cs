@@ -246,9 +246,7 @@ namespace GameLogic
 
 			v.Y = Math.Max(v.Y, h + 5.0f);
 
-			// xlat is added a second time here, so the camera ends up twice the offset away from a
-			// point that was only raised to clear the terrain.
-			camera.Position = v + xlat;
+			camera.Position = v;
 			camera.Rotation = q;
 		}
 	}

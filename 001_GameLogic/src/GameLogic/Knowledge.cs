@@ -231,7 +231,7 @@ namespace GameLogic
             {
                 foreach (PathNode pathnodeDest in m_PathNodes)
                 {
-                    Console.Write("SetPM(\"" + pathnodeSource.Name + "\",\"" + pathnodeDest.Name + "\"," + m_PathMatrix[pathnodeSource][pathnodeDest] + ");");
+                    Console.Write("SetPM(\"" + pathnodeSource.Name + "\",\"" + pathnodeDest.Name + "\"," + m_PathMatrix[pathnodeSource][pathnodeDest].ToString(System.Globalization.CultureInfo.InvariantCulture) + ");");
                 }
                 Console.WriteLine("");
             }

@@ -277,7 +277,7 @@ namespace GameLogic
                     fAngle = fTurnAmt;
                 }
 
-                m_model.Rotation *= Quaternion.CreateFromAxisAngle(vCross, fAngle);
+                m_model.Rotation *= Quaternion.CreateFromAxisAngle(Vector3.Normalize(vCross), fAngle);
             }
 
             m_model.Position = vPosition;
@@ -398,8 +398,9 @@ namespace GameLogic
             float fIntersectDistance = fTotalRadii - Vector3.Distance(GetPosition(), collider.GetPosition());
 
             Vector3 vPush = GetPosition() - collider.GetPosition();
-            // If both centres coincide, the push has no direction and Normalize gives no usable
-            // vector.
+            // If both centres coincide, the push has no direction, so this object is not moved.
+            if (vPush == Vector3.Zero)
+                return;
             vPush.Normalize();
 
             m_model.Position += vPush * (fIntersectDistance * 0.5f);

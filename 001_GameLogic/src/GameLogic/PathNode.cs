@@ -75,9 +75,8 @@ namespace GameLogic
 
             foreach (PathNode pathnode in pathnodes)
             {
-                // Only this side is removed; the other node still lists this one unless the static
-                // Unlink is used.
-                Unlink(pathnode);
+                // Both sides are removed, so no neighbour keeps a link back to this node.
+                Unlink(this, pathnode);
             }
         }
 

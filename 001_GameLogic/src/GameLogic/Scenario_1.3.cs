@@ -14,7 +14,8 @@ namespace GameLogic
 	{
 		/// <summary>
 		/// Runs ReleasingConvoy, then WaitingForTrucksToAppear, then WaitingForConvoyToClear, and
-		/// loops back to ReleasingConvoy until m_bCleanup sends it to CleanupRemaining.
+		/// loops back to ReleasingConvoy until m_bCleanup sends it to CleanupRemaining, which ends
+		/// in AreaSecured once no UFOs remain.
 		/// </summary>
 		enum State
 		{
@@ -22,6 +23,7 @@ namespace GameLogic
 			WaitingForTrucksToAppear,
 			WaitingForConvoyToClear,
 			CleanupRemaining,
+			AreaSecured,
 		}
 
 		protected void SetupTowers()
@@ -237,13 +239,13 @@ namespace GameLogic
 					}
 					break;
 
-				// Nothing leaves this state, so a new message is pushed every frame while no UFOs
-				// remain.
+				// The message is pushed once, when no UFOs remain.
 				case State.CleanupRemaining:
 					if (Knowledge.Singleton.NumUFOs == 0)
 					{
 						IXNAGameState state = new MessageState("Area has been secured.");
 						XNAGame.Global.PushState(state);
+						m_state = State.AreaSecured;
 					}
 					break;
 

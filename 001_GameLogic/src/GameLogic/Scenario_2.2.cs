@@ -14,6 +14,7 @@ namespace GameLogic
             WaitingForTrucksToAppear,
             WaitingForConvoyToClear,
             CleanupRemaining,
+            AreaSecured,
         }
 
         protected void SetupTowers()
@@ -162,11 +163,11 @@ namespace GameLogic
                     break;
 
                     case State.CleanupRemaining:
-                    // Nothing leaves CleanupRemaining, so once the area is empty this message is
-                    // pushed again every frame.
+                    // Once the area is empty this message is pushed once, and the scenario stops there.
                     if (Knowledge.Singleton.NumUFOs == 0)
                     {
                         XNAEngine.XNAGame.Global.PushState(new StateManager.MessageState("Area has been secured."));
+                        m_state = State.AreaSecured;
                     }
                     break;
             }

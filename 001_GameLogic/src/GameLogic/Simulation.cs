@@ -130,7 +130,16 @@ namespace GameLogic
                     if (last != null)
                         last.Next = next;
                     else {
-                        m_Objects = next;
+                        // Objects added earlier in this loop sit in front of o, so o is unlinked
+                        // from whatever now precedes it.
+                        Object prev = m_Objects;
+                        if (prev == o)
+                            m_Objects = next;
+                        else {
+                            while (prev.Next != o)
+                                prev = prev.Next;
+                            prev.Next = next;
+                        }
                         last = null;
                     }
                     o.OnDestroyed();
@@ -155,10 +164,18 @@ namespace GameLogic
             if (o.Live == false)
             {
                 o.Live = true;
+                // A removed object that the next Update has not unlinked yet is still in the list,
+                // so it is not linked again.
+                bool bLinked = false;
+                for (Object p = m_Objects; p != null; p = p.Next)
+                    bLinked |= (p == o);
                 // Inserting at the head means the newest object is updated first, and FindByName
                 // returns the newest match.
-                o.Next = m_Objects; // insert at head of list
-                m_Objects = o;
+                if (!bLinked)
+                {
+                    o.Next = m_Objects; // insert at head of list
+                    m_Objects = o;
+                }
                 if (o is ISelectable)
                 {
                     m_Selectables.Add((ISelectable)o);
@@ -322,14 +339,14 @@ namespace GameLogic
 
         public void ApplyCollisions()
         {
-            int iCount = m_Colliders.Count;
             // Each unordered pair is tested once, for example 4 colliders give 6 tests, and both
-            // members are notified.
-            for (int j = 0; j < iCount; j++)
+            // members are notified. The count is read on every pass, because a handler may remove
+            // a collider.
+            for (int j = 0; j < m_Colliders.Count; j++)
             {
                 ICollider objA = m_Colliders[j];
                 int i = j + 1; // keep track of unique (reflexive) collision pairs
-                for (; i < iCount; i++)
+                for (; i < m_Colliders.Count; i++)
                 {
                     ICollider objB = (ICollider)m_Colliders[i];
                     BoundingSphere sphereA = objA.GetBoundingSphere();

@@ -202,8 +202,8 @@ namespace GameLogic
 		{
 			base.OnDamage(fDamage, objInitiator);
 
-			// Strictly below zero, so a saucer left at exactly 0 hit points is still live.
-			if (m_fHitPoints < 0.0f)
+			// A saucer left at 0 hit points or fewer crashes.
+			if (m_fHitPoints <= 0.0f)
 			{
 				if(m_ufostate != UFOState.Crashing)
 				{
@@ -325,10 +325,8 @@ namespace GameLogic
 					if (Knowledge.Singleton.NumUFOs > (Knowledge.Singleton.GetTargetedTrucks().Count * 2.0f)
 						&& Knowledge.Singleton.GetTrucks().Count > 0)
 					{
-						// Scaling by Count - 1 means that, unless the random value can reach 1,
-						// the last truck in the list is never picked, and with one truck the index
-						// is always 0.
-						int iIndex = ((int)(Simulation.Singleton.GetRandom * (Knowledge.Singleton.GetTrucks().Count - 1)));
+						// The random value is below 1, so every truck in the list can be picked.
+						int iIndex = ((int)(Simulation.Singleton.GetRandom * (Knowledge.Singleton.GetTrucks().Count)));
 						Truck t = Knowledge.Singleton.GetTrucks()[iIndex];
 						if (Knowledge.Singleton.GetTargetedTrucks().Contains(t))
 						{

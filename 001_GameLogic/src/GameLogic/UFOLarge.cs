@@ -260,7 +260,7 @@ namespace GameLogic
         {
             base.OnDamage(fDamage, objInitiator);
             // The crash is triggered only once; later damage while crashing does nothing here.
-            if (m_fHitPoints < 0.0f)
+            if (m_fHitPoints <= 0.0f)
             {
                 if(m_ufostate!=UFOState.Crashing)
                 {
@@ -375,7 +375,7 @@ namespace GameLogic
                     if (Knowledge.Singleton.NumUFOs > (Knowledge.Singleton.GetTargetedTrucks().Count * AbductRatio) && Knowledge.Singleton.GetTrucks().Count > 0)
                     {
                         // asisgn ONE UFO to each truck
-                        int iRandomTruck = (int)((Simulation.Singleton.GetRandom) * (Knowledge.Singleton.GetTrucks().Count - 1));
+                        int iRandomTruck = (int)((Simulation.Singleton.GetRandom) * (Knowledge.Singleton.GetTrucks().Count));
                         Truck truckTest = Knowledge.Singleton.GetTrucks()[iRandomTruck];
 
                         // A truck already claimed by another saucer is not shared; this saucer

@@ -225,10 +225,9 @@ namespace GameLogic
 		{
 			base.OnDamage(fDamage,objInitiator);
 
-			// The check is strictly below zero, so a hit that leaves exactly 0 hit points does not
-			// start a crash. The state check makes sure the crash rewards and explosions happen
-			// only once.
-			if (m_fHitPoints < 0)
+			// A hit that leaves 0 hit points or fewer starts a crash. The state check makes sure the
+			// crash rewards and explosions happen only once.
+			if (m_fHitPoints <= 0)
 			{
 				// Check current state
 				if (m_ufostate != UFOState.Crashing)
@@ -382,7 +381,7 @@ namespace GameLogic
 						&& Knowledge.Singleton.GetTrucks().Count > 0)
 					{
 						// Attempt acquisition
-						int random = (int)(Simulation.Singleton.GetRandom*(Knowledge.Singleton.GetTrucks().Count-1));
+						int random = (int)(Simulation.Singleton.GetRandom*(Knowledge.Singleton.GetTrucks().Count));
 						Truck targeting = Knowledge.Singleton.GetTrucks()[random];
 
 						// Check if someone else is already going for it

@@ -683,9 +683,12 @@ namespace StateManager
                 else if (XNAGame.Global.Input.KeyClicked(Keys.D))
                 {
                     Vector3 vIntersect = FindMouseTerrain();
-                    Tower tower = new Tower();
-                    tower.GetObject().Position = vIntersect;
-                    Simulation.Singleton.Add(tower);
+                    if (!float.IsNaN(vIntersect.X))
+                    {
+                        Tower tower = new Tower();
+                        tower.GetObject().Position = vIntersect;
+                        Simulation.Singleton.Add(tower);
+                    }
                 }
                 else if (XNAGame.Global.Input.KeyClicked(Keys.C))
                 {
@@ -1578,14 +1581,14 @@ namespace StateManager
                 public void Update()
                 {
                     // At fade rate 1 and alpha 1, a marker fades out over one second. Alpha can go
-                    // slightly below zero here before it is turned into a byte.
+                    // slightly below zero here, so the byte is taken from no less than zero.
                     MarkerAlpha -= (MarkerFadeRate * Simulation.Singleton.UpdateSeconds);
                     if (MarkerAlpha <= 0f)
                     {
                         Live = false;
                     }
 
-                    m_xnasprite.SetColor(new Color(0xFF, 0xFF, 0xFF, (byte)(255f * MarkerAlpha)));
+                    m_xnasprite.SetColor(new Color(0xFF, 0xFF, 0xFF, (byte)(255f * Math.Max(MarkerAlpha, 0f))));
 
                     Vector3 vPos = XNACameraManager.ActiveCamera.WorldToScreen(Position);
                     Rectangle rect = new Rectangle((int)(vPos.X - Size/2f), (int)(vPos.Y - Size/2f), (int)Size, (int) Size );

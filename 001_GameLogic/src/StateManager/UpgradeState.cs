@@ -360,8 +360,11 @@ namespace StateManager {
 
     public void Exit() {
 
-      if (m_buttonInstall.Tag != null)
+      // Tag is cleared with the button, so the next selection after Resume adds it again.
+      if (m_buttonInstall.Tag != null) {
         m_UI.RemoveElement(m_buttonInstall);
+        m_buttonInstall.Tag = null;
+      }
       if (m_spriteItem != null)
         XNAGame.Global.Remove(m_spriteItem);
 

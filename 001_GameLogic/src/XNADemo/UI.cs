@@ -205,7 +205,8 @@ namespace XNADemo
                         }
                         else
                         {
-                            MoveTo(mPOS.X, mPOS.Y);
+                            // Centred on the mouse, so the pointer stays over the button.
+                            MoveTo(mPOS.X + Rect.Width / 2f, mPOS.Y + Rect.Height / 2f);
                         }
                     }
                     else if (Dragable && m_bStartOfDrag && XNAGame.Global.Input.MousePressCode(0) > 1) // is not dragging, but the mouse is held down. If the user moves the mouse just a little, begin dragging.
@@ -217,9 +218,9 @@ namespace XNADemo
                         if (Math.Abs(mPOS.X - m_pMouseDownPos.X) > 10 || Math.Abs(mPOS.Y - m_pMouseDownPos.Y) > 10) // lenient dragging, so if you are not directly on the dragable, the user will still get the control they want to.
                         {
                             m_bIsDragging = true;
-                            // Recorded so the button can return here on release when no drag point
-                            // is close enough.
-                            m_pPreDragPosition = new Point((int)(Rect.X - Rect.Width / 2f), (int)(Rect.Y + Rect.Height / 2f));
+                            // Recorded as the lower-right corner that MoveTo takes, so the button
+                            // can return here on release when no drag point is close enough.
+                            m_pPreDragPosition = new Point(Rect.X + Rect.Width, Rect.Y + Rect.Height);
                         }
                     }
                     else

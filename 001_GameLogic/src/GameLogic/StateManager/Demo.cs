@@ -124,9 +124,7 @@ namespace StateManager
             {
                 XNACameraManager.ActiveCamera.Rotate(new Vector3(0, 0, 1), -1 * .03f);
             }
-            // This is checked on every call while the key is held, so it can push more than one
-            // PlayState.
-            if (Game.Input.Keys.Contains(Keys.D1))
+            if (Game.Input.KeyClicked(Keys.D1))
             {
                 Game.PushState(new PlayState());
             }
