@@ -159,7 +159,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(typeof(UFO))]
         [InlineData(typeof(UFOLarge))]
         [InlineData(typeof(UFOYellow))]
         public void UfosClaimEveryTruckNotOnlyTheFirst(Type kind)

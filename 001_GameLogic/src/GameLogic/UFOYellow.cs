@@ -8,7 +8,7 @@ namespace GameLogic
 {
 	/// <summary>
 	/// Flying saucer that serves as both its own controller and unit. It cycles Live -&gt; Abduct
-	/// -&gt; Returning -&gt; Live, and any state can move to Crashing once hit points drop below
+	/// -&gt; Returning -&gt; Live, and any state can move to Crashing once hit points drop to
 	/// zero.
 	/// </summary>
 	public class UFOYellow : ArmedObject, IController
