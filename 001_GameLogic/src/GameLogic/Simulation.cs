@@ -166,12 +166,12 @@ namespace GameLogic
                 o.Live = true;
                 // A removed object that the next Update has not unlinked yet is still in the list,
                 // so it is not linked again.
-                bool bLinked = false;
-                for (Object p = m_Objects; p != null; p = p.Next)
-                    bLinked |= (p == o);
+                Object p = m_Objects;
+                while (p != null && p != o)
+                    p = p.Next;
                 // Inserting at the head means the newest object is updated first, and FindByName
                 // returns the newest match.
-                if (!bLinked)
+                if (p == null)
                 {
                     o.Next = m_Objects; // insert at head of list
                     m_Objects = o;
