@@ -87,7 +87,7 @@ namespace XNAEngine
         }
         public int KeyPressCode(Keys key)
         {
-            return (int)keysext[(Object)key];
+            return (int)keysext[key];
         }
         public bool MouseClicked(int iButton) 
         { 
@@ -98,7 +98,7 @@ namespace XNAEngine
         /// </summary>
         public bool KeyClicked(Keys key) 
         {
-            return ((int)keysext[(Object)key])==1;
+            return ((int)keysext[key])==1;
         }
         public XNAInput(Game game)
             :base(game)
@@ -116,7 +116,7 @@ namespace XNAEngine
             Array ka = Enum.GetValues(typeof(Keys));
             foreach(Keys k in ka)
             {
-                keysext[k] = (int)0;
+                keysext[k] = 0;
             }
 
             for (int k = 0; k < MaxMouseButtons; k++)
@@ -186,7 +186,7 @@ namespace XNAEngine
                 else
                 {
                     // Key released, reset the hold count
-                    keysext[k] = (int)0;
+                    keysext[k] = 0;
                 }
             }
 

@@ -58,9 +58,8 @@ namespace XNAEngine
         /// </summary>
         public void MoveTo(float fX, float fY)
         {
-            Rectangle rect = new Rectangle((int)(fX - m_rect.Width / 2),
+            m_rect = new Rectangle((int)(fX - m_rect.Width / 2),
                 (int)(fY - m_rect.Height / 2), m_rect.Width, m_rect.Height);
-            m_rect = rect;
         }
         public override void LoadGraphicsContent(GraphicsDevice device, ContentManager loader)
         {

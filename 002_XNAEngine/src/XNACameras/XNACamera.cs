@@ -79,7 +79,7 @@ namespace XNAEngine.XNACameras
                 Matrix.CreateTranslation(Position));
 
             Projection = Matrix.CreatePerspectiveFieldOfView(
-                MathHelper.PiOver3, (float)Viewport.Width / (float)Viewport.Height,
+                MathHelper.PiOver3, (float)Viewport.Width / Viewport.Height,
                 Viewport.MinDepth, Viewport.MaxDepth);
 
             m_frustum = new BoundingFrustum(Matrix.Multiply(View, Projection));
@@ -121,22 +121,18 @@ namespace XNAEngine.XNACameras
             vPickRayDir = -vPickRayDir;
             vPickRayDir.Normalize();
 
-            Ray ray = new Ray(vPickRayOrig, vPickRayDir);
-
-            return ray;
+            return new Ray(vPickRayOrig, vPickRayDir);
         }
 
         public Vector3 WorldToScreen(Vector3 vPos)
         {
-            #region Shader test
             Matrix wv = World * View;
             Vector3 vp = Vector3.Transform(vPos, wv);
 
-            vp.X = (0.0f - vp.X * Projection.M11) / vp.Z * Viewport.Width / 2.0f + Viewport.Width / 2.0f;
-            vp.Y = (0.0f + vp.Y * Projection.M22) / vp.Z * Viewport.Height / 2.0f + Viewport.Height / 2.0f;
+            vp.X = -vp.X * Projection.M11 / vp.Z * Viewport.Width / 2.0f + Viewport.Width / 2.0f;
+            vp.Y = vp.Y * Projection.M22 / vp.Z * Viewport.Height / 2.0f + Viewport.Height / 2.0f;
 
             return vp;
-            #endregion
         }
 
         public Vector3 GetCameraForward()

@@ -222,7 +222,7 @@ namespace XNAEngine.XNAObjects
         {
             // Scales fDist by its own length in heightmap texels, rounded up, so the march covers
             // the whole ray in texel units; each step below then takes fStep off this budget.
-            fDist *= (float)Math.Ceiling(fDist * m_fWorldToHeightMap) * 1; // Extend to maximum backlits length in texture distance - values must be integers for the line traverse to work
+            fDist *= (float)Math.Ceiling(fDist * m_fWorldToHeightMap); // Extend to maximum backlits length in texture distance - values must be integers for the line traverse to work
 
             // Current position along the ray
             float fOldX = (ray.Position.X + m_fSize / 2) * m_fWorldToHeightMap;
@@ -426,9 +426,7 @@ namespace XNAEngine.XNAObjects
             {
                 for (int j = 0; j < m_iPatchesPerSide; j++)
                 {
-                    XNAPatch CurrentPatch;
-                    CurrentPatch = m_Patches[i][j];
-                    CurrentPatch.CalcVisibility();
+                    m_Patches[i][j].CalcVisibility();
                 }
             }
         }
@@ -454,11 +452,9 @@ namespace XNAEngine.XNAObjects
                 {
                     for (int j = 0; j < m_iPatchesPerSide; j++)
                     {
-                        XNAPatch CurrentPatch;
-                        CurrentPatch = m_Patches[i][j];
-                        if (CurrentPatch.IsVisible())
+                        if (m_Patches[i][j].IsVisible())
                         {
-                            CurrentPatch.Render();
+                            m_Patches[i][j].Render();
                         }
                     }
                 }
@@ -569,38 +565,38 @@ namespace XNAEngine.XNAObjects
                 // n vertices span the patch with n-1 gaps, so the edges of neighbouring patches
                 // share positions.
                 fSpacing = m_Terrain.m_fPatchSize / (m_iVertsPerSide - 1);
-                Vector3 vTemp;
-                Vector2 vTemp2;
-                int iOffset2;
-                UInt32 Temp;
+                Vector3 vPosition;
+                Vector2 vTexCoord;
+                int iVertex;
+                UInt32 uColor;
                 for (int i = 0; i < m_iVertsPerSide; i++)
                 {
                     for (int j = 0; j < m_iVertsPerSide; j++)
                     {
-                        iOffset2 = j + (i * m_iVertsPerSide);
+                        iVertex = j + (i * m_iVertsPerSide);
 
-                        vTemp.X = m_vOffset.X + j * fSpacing;
-                        vTemp.Z = m_vOffset.Z + i * fSpacing;
-                        vTemp.Y = m_Terrain.GetHeightAt(vTemp.X, vTemp.Z);
-                        vertices[iOffset2].Position = vTemp;
+                        vPosition.X = m_vOffset.X + j * fSpacing;
+                        vPosition.Z = m_vOffset.Z + i * fSpacing;
+                        vPosition.Y = m_Terrain.GetHeightAt(vPosition.X, vPosition.Z);
+                        vertices[iVertex].Position = vPosition;
 
-                        Temp = m_Terrain.GetColorAt(vTemp.X, vTemp.Z);
+                        uColor = m_Terrain.GetColorAt(vPosition.X, vPosition.Z);
                         // The color map value is read as 0xAARRGGBB with alpha forced to opaque.
                         // Off-map samples come out black.
-                        vertices[iOffset2].Color = new Color(
-                            (byte)((Temp & 0x00ff0000) >> 16),
-                            (byte)((Temp & 0x00ff00) >> 8),
-                            (byte)(Temp & 0x00ff),
+                        vertices[iVertex].Color = new Color(
+                            (byte)((uColor & 0x00ff0000) >> 16),
+                            (byte)((uColor & 0x00ff00) >> 8),
+                            (byte)(uColor & 0x00ff),
                             255);
 
                         // Texture coordinates are world position divided by terrain size, so they
                         // run from -0.5 to 0.5 across the terrain, not 0 to 1.
-                        vTemp2.X = vTemp.X / m_Terrain.m_fSize;
-                        vTemp2.Y = vTemp.Z / m_Terrain.m_fSize;
-                        vertices[iOffset2].TextureCoordinate = vTemp2;
+                        vTexCoord.X = vPosition.X / m_Terrain.m_fSize;
+                        vTexCoord.Y = vPosition.Z / m_Terrain.m_fSize;
+                        vertices[iVertex].TextureCoordinate = vTexCoord;
 
-                        fMinY = (vTemp.Y < fMinY) ? vTemp.Y : fMinY;
-                        fMaxY = (vTemp.Y > fMaxY) ? vTemp.Y : fMaxY;
+                        fMinY = (vPosition.Y < fMinY) ? vPosition.Y : fMinY;
+                        fMaxY = (vPosition.Y > fMaxY) ? vPosition.Y : fMaxY;
                     }
                 }
 
