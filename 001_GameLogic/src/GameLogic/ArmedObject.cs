@@ -56,8 +56,7 @@ namespace GameLogic
             if (key != null)
             {
                 obj.OnDestroyed();
-                Mount mount = Mounts[key];
-                mount.Attachment = null;
+                Mounts[key].Attachment = null;
             }
         }
 
@@ -83,9 +82,7 @@ namespace GameLogic
                 if (mount.Attachment != null)
                 {
                     // Mount offsets are in the object's local space and follow its rotation.
-                    Vector3 pos = GetObject().Position + Vector3.Transform(mount.Position, GetObject().Rotation);
-                    
-                    mount.Attachment.GetObject().Position = pos;
+                    mount.Attachment.GetObject().Position = GetObject().Position + Vector3.Transform(mount.Position, GetObject().Rotation);
 
                     mount.Attachment.Update();
                 }
@@ -193,8 +190,6 @@ namespace GameLogic
                     }
                 case Message.FireAt:
                     {
-                        Vector3 vTarget = (Vector3)obj;                        
-
                         SendMountMessage(message, obj);
                         break;
                     }

@@ -263,7 +263,7 @@ namespace GameLogic
 					}
 					else
 					{
-						if (fTerrainRangeSq < 300*300)
+						if (fTerrainRangeSq < Range*Range)
 						{
 							// Go to Terrain hit point
 							m_bHit = true;

@@ -51,9 +51,6 @@ namespace GameLogic
 
 		void ShowBeam(Vector3 vTarget)
 		{
-			Vector3 vStart;
-			vStart = m_vAimAt;
-
 			if (m_bHit)
 			{
 				if (m_nodeBeamImpact == null)
@@ -179,11 +176,11 @@ namespace GameLogic
 							{
 								// We hit something...
 								m_bHit = true;
-								Object obj2 = (Object)intersectedObject;
+								Object objHit = (Object)intersectedObject;
 
-								if (obj2 is MotorizedObject)
+								if (objHit is MotorizedObject)
 								{
-									((MotorizedObject)obj2).OnDisablerHit(5);
+									((MotorizedObject)objHit).OnDisablerHit(5);
 								}
 
 								vNorm = ray.Position + ray.Direction * fObjectIntersectDist;
@@ -200,7 +197,7 @@ namespace GameLogic
 								m_vHitPos = vNorm;
 							}
 						}
-						else if (fTerrainIntersectDistSqr < (300.0f * 300.0f))
+						else if (fTerrainIntersectDistSqr < (Range * Range))
 						{
 							// We hit the terrain
 							m_bHit = true;

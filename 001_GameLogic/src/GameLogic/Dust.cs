@@ -43,7 +43,7 @@ namespace GameLogic
 
         public override XNAObject GetObject()
         {
-            return (XNAObject)m_model;
+            return m_model;
         }
     }
 }

@@ -54,7 +54,6 @@ namespace GameLogic
                     m_vAimAt = (Vector3)obj;
                     if(CanFire())
                     {
-                        float fDelta = Simulation.Singleton.UpdateSeconds;
                         // Bolts leave 7 units ahead of the gun toward the target, keeping the
                         // spawn point outside the gun model.
                         Vector3 vDir = m_vAimAt - GetObject().Position;
@@ -106,7 +105,7 @@ namespace GameLogic
         {
             m_model = new XNAObjects.XNAModel("Resources/BasicGun");
             m_node = Simulation.Singleton.Scene.AddObject(m_model);
-            ((XNAObjects.XNAObject)m_model).SetShader("BasicShaderCCW");
+            m_model.SetShader("BasicShaderCCW");
             m_model.Rotation = Quaternion.Identity;
             // A recreated gun starts cooled and can fire straight away.
             m_fWeaponHeat = 0;

@@ -171,7 +171,7 @@ namespace GameLogic
 
         /// <summary>
         /// Fills the matrix by running the full search for every ordered pair. That is n*n
-        /// searches, for example 400 searches for 20 nodes. The output of DumpPathMarix can be
+        /// searches, for example 400 searches for 20 nodes. The output of DumpPathMatrix can be
         /// replayed through CreatePathMatrix and SetPathMatrix to skip this cost.
         /// </summary>
         public void CalcPathMatrix()
@@ -225,7 +225,7 @@ namespace GameLogic
         /// Writes one SetPM(...) call per pair, one source node per line, in a form that can be
         /// pasted back to restore the matrix without recomputing it.
         /// </summary>
-        public void DumpPathMarix()
+        public void DumpPathMatrix()
         {
             foreach (PathNode pathnodeSource in m_PathNodes)
             {

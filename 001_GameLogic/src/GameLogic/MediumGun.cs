@@ -72,7 +72,6 @@ namespace GameLogic
                     m_vAimAt = (Vector3)obj;
                     if (CanFire())
                     {
-                        float fSimTime = Simulation.Singleton.UpdateSeconds;
                         Vector3 vDir = m_vAimAt - GetObject().Position;
                         vDir.Normalize();
 
@@ -120,12 +119,12 @@ namespace GameLogic
             // Frame built from the aim vector and the mount normal rotated into the parent's
             // orientation. This requires SetParent to have arrived before the first Update, or
             // m_Parent is null.
-            Vector3 vFrame1 = m_vAimAt - GetObject().Position;
+            Vector3 vForward = m_vAimAt - GetObject().Position;
 
-            Vector3 vFrame2 = new Vector3();
-            Vector3.Transform(ref m_vNormal, ref m_Parent.GetObject().Rotation, out vFrame2);
+            Vector3 vUp = new Vector3();
+            Vector3.Transform(ref m_vNormal, ref m_Parent.GetObject().Rotation, out vUp);
 
-            XNAUtility.CreateFromFrame(ref vFrame1, ref vFrame2, out GetObject().Rotation);
+            XNAUtility.CreateFromFrame(ref vForward, ref vUp, out GetObject().Rotation);
 
             if (m_fWeaponHeat > 0)
             {

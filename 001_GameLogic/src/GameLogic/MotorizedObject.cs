@@ -331,7 +331,6 @@ namespace GameLogic
 
             Vector3 vForward;
             Vector3.Transform(ref XNAUtility.UnitZ, ref m_model.Rotation, out vForward);
-            Vector3 vForwardFlat = vForward;
 
             // Corner offsets use flat forward and right vectors so the sample points stay on the
             // ground plane whatever the current tilt.

@@ -80,7 +80,7 @@ namespace GameLogic
 			m_quad.Transparent = true;
 			m_quad.SetShader("PlasmaBoltShader");
 			// Sets all three scale axes to 11 in one chain.
-			m_quad.Scaling.X = (m_quad.Scaling.Y = (m_quad.Scaling.Z = 11.0f));
+			m_quad.Scaling.X = m_quad.Scaling.Y = m_quad.Scaling.Z = 11.0f;
 		}
 
 		public override void Update()
@@ -126,12 +126,12 @@ namespace GameLogic
 			if (bHit)
 			{
 				Simulation.Singleton.Remove(this);
-				Explosion expoloder = Explosion.Create(10, 10.0f, false);
+				Explosion explosion = Explosion.Create(10, 10.0f, false);
 				Vector3 vPos = GetObject().Position;
 				vPos.Y += fYOffset;
-				expoloder.GetObject().Position = vPos;
-				expoloder.GetObject().Rotation = this.GetObject().Rotation;
-				Simulation.Singleton.Add(expoloder);
+				explosion.GetObject().Position = vPos;
+				explosion.GetObject().Rotation = this.GetObject().Rotation;
+				Simulation.Singleton.Add(explosion);
 			}
 		}
 

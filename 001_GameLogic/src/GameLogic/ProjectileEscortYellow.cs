@@ -97,15 +97,15 @@ namespace GameLogic
             float offset = 0.0f;
             //find our if we hit an object
             ICollider collider = Simulation.Singleton.TestCollision(m_model.Position);
-            bool bCreateDebrie = true;
+            bool bSoft = true;
             // The firing collider is skipped so the bolt cannot hit the craft that launched it.
             if (null != collider && collider != m_colliderSource)
             {
                 Object buddy = (Object)collider;
                 buddy.OnDamage(m_fPower, (Object)m_colliderSource);
                 bExploded = true;
-                // Object hits explode without debris; only terrain bursts create it.
-                bCreateDebrie = false;
+                // Object hits play the full shockwave; only terrain bursts play the soft one.
+                bSoft = false;
             }
 
             //check if we hit the terrain
@@ -121,7 +121,7 @@ namespace GameLogic
             if (bExploded)
             {
                 Simulation.Singleton.Remove(this);
-                Explosion exp = Explosion.Create(10, 10, bCreateDebrie);
+                Explosion exp = Explosion.Create(10, 10, bSoft);
                 Vector3 v = GetObject().Position;
                 v.Y += offset;
                 exp.GetObject().Position = v;

@@ -109,7 +109,7 @@ namespace GameLogic
             float offset = 0.0f;
             //find our if we hit an object
             ICollider collider = Simulation.Singleton.TestCollision(m_model.Position);
-            bool bCreateDebrie = true;
+            bool bSoft = true;
             // Hits on the collider that fired the bolt are ignored so it cannot damage its own
             // shooter.
             if (null != collider && collider != m_colliderSource)
@@ -117,9 +117,8 @@ namespace GameLogic
                 Object buddy = (Object)collider;
                 buddy.OnDamage(m_fPower, (Object)m_colliderSource);
                 bExploded = true;
-                // Debris is only spawned for terrain bursts; a hit on an object explodes without
-                // debris.
-                bCreateDebrie = false;
+                // Only terrain bursts play the soft shockwave; a hit on an object plays the full one.
+                bSoft = false;
             }
 
             //check if we hit the terrain
@@ -136,7 +135,7 @@ namespace GameLogic
             if(bExploded)
             {
                 Simulation.Singleton.Remove(this);
-                Explosion exp = Explosion.Create(10, 10, bCreateDebrie); 
+                Explosion exp = Explosion.Create(10, 10, bSoft); 
                 Vector3 v = GetObject().Position;
                 v.Y += offset;
                 exp.GetObject().Position = v;

@@ -90,7 +90,7 @@ namespace GameLogic
 
             // test collision
             ICollider colliderTest = Simulation.Singleton.TestCollision(m_model.Position);
-            bool bDirect = true;
+            bool bSoft = true;
             // Ignores its own shooter, so a bolt spawned inside the firer's collider does not hit
             // the firer.
             if (colliderTest != null && colliderTest != m_colliderSource)
@@ -98,8 +98,8 @@ namespace GameLogic
                 GameLogic.Object obj = (GameLogic.Object)colliderTest;
                 obj.OnDamage(m_fPower, (GameLogic.Object)m_colliderSource);
                 bExploded = true;
-                // bDirect ends up true only for ground impacts, and false when an object was hit.
-                bDirect = false;
+                // bSoft ends up true only for ground impacts, and false when an object was hit.
+                bSoft = false;
             }
 
             // test ground collision
@@ -116,7 +116,7 @@ namespace GameLogic
                 Simulation.Singleton.Remove(this);
 
                 // Create Explosion
-                Explosion explosion = Explosion.Create(10, 10, bDirect);
+                Explosion explosion = Explosion.Create(10, 10, bSoft);
                 Vector3 vPos = GetObject().Position;
                 vPos.Y += fHeightOffset;
                 explosion.GetObject().Position = vPos;

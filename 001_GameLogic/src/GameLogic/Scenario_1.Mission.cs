@@ -154,7 +154,7 @@ namespace GameLogic
 
 					// Every convoy is 10 trucks, added to the running total used to detect when
 					// the whole batch has left the depot.
-					int num = 10;
+					int iTrucks = 10;
 
 					// Launch a batch of trucks
 					ControllableObject.Command command = new ControllableObject.Command();
@@ -163,8 +163,8 @@ namespace GameLogic
 					parameter.Add(Knowledge.Singleton.SecondaryTruckDepot.GetObject().Position);
 					// SendTrucksTo expects the destination position first and the truck count
 					// second in the parameter list.
-					parameter.Add(num);
-					m_iTotalTrucksLaunched += num;
+					parameter.Add(iTrucks);
+					m_iTotalTrucksLaunched += iTrucks;
 					command.Parameter = parameter;
 					Knowledge.Singleton.PrimaryTruckDepot.EnqueueCommand(command);
 

@@ -77,7 +77,7 @@ namespace GameLogic
             // construction.
             Reset();
 
-            Knowledge k = new Knowledge();
+            new Knowledge();
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace GameLogic
                 if (!bCulled)
                 {
                     // The cast is redundant, since obj is already an ISelectable.
-                    intersected.Add((ISelectable)obj);
+                    intersected.Add(obj);
                 }
             }
             return intersected;
@@ -348,7 +348,7 @@ namespace GameLogic
                 int i = j + 1; // keep track of unique (reflexive) collision pairs
                 for (; i < m_Colliders.Count; i++)
                 {
-                    ICollider objB = (ICollider)m_Colliders[i];
+                    ICollider objB = m_Colliders[i];
                     BoundingSphere sphereA = objA.GetBoundingSphere();
                     if (sphereA.Intersects(objB.GetBoundingSphere()))
                     {
@@ -400,7 +400,7 @@ namespace GameLogic
 			// The path matrix is recalculated after every live node has written its connections,
 			// so the dump reflects the current graph.
 			Knowledge.Singleton.CalcPathMatrix();
-			Knowledge.Singleton.DumpPathMarix ();
+			Knowledge.Singleton.DumpPathMatrix ();
         }
     }
 }

@@ -81,11 +81,9 @@ namespace GameLogic
             m_quad.FaceCamera(m_fTimer - m_fRandom);
             m_quadBack.FaceCamera(-m_fTimer + m_fRandom);
 
-            float fOutsideAlpha;
             // Colour and alpha both track the timer, fading from 1 to 0; the quads darken as they
             // vanish.
-            float fInsideAlpha = fOutsideAlpha = m_fTimer;
-            fOutsideAlpha = fInsideAlpha = m_fTimer;
+            float fOutsideAlpha = m_fTimer;
 
             m_quad.ObjectColor.X = fOutsideAlpha;
             m_quad.ObjectColor.Y = fOutsideAlpha;

@@ -124,9 +124,9 @@ namespace GameLogic
 
         public override void OnCreated()
         {
-            // Top speed in both directions reuses the Gravity value of 10.
-            m_fMaxForwardSpeed = Gravity;
-            m_fMaxReverseSpeed = Gravity;
+            // Top speed is 10 units per second in both directions.
+            m_fMaxForwardSpeed = 10.0f;
+            m_fMaxReverseSpeed = 10.0f;
             m_fAcceleration = 5.0f;
             m_fTurnRate = 0.4f;
 

@@ -150,7 +150,7 @@ namespace GameLogic
                             Truck truck = new Truck();
                             // Offset by one unit on X and Z, so the truck does not start exactly
                             // at the depot centre.
-                            truck.GetObject().Position = GetObject().Position + Vector3.UnitX + Vector3.UnitZ; ;
+                            truck.GetObject().Position = GetObject().Position + Vector3.UnitX + Vector3.UnitZ;
 
                             Command comm = new Command();
                             comm.CommandType = Command.Type.TruckMoveTo;

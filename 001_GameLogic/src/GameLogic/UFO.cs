@@ -212,10 +212,9 @@ namespace GameLogic
 					StateManager.PlayState.Singleton.Log("UFO destroyed", StateManager.PlayState.LogGreen);
 					if (m_objLastAttacker is HoverTank)
 					{
-						// The reward comes only from a hovertank kill, and it reuses the
-						// AbductRange value: 50 score and 50 credits.
-						StateManager.PlayerData.Singleton.Score += UFO.AbductRange;
-						StateManager.PlayerData.Singleton.Credits += UFO.AbductRange;
+						// The reward comes only from a hovertank kill: 50 score and 50 credits.
+						StateManager.PlayerData.Singleton.Score += 50.0f;
+						StateManager.PlayerData.Singleton.Credits += 50.0f;
 					}
 					DetachAll();
 					Explosion e = Explosion.Create(100, 10);
@@ -289,7 +288,7 @@ namespace GameLogic
 			{
 				AirMoveTo(Knowledge.Singleton.UFOSpawnPoint);
 				// The captured truck is kept 15 units below the saucer for the whole trip back.
-				m_truckTargeted.GetObject().Position = GetObject().Position + -Vector3.UnitY * 15.0f;
+				m_truckTargeted.GetObject().Position = GetObject().Position + -Vector3.UnitY * AbductTargetOffset;
 				// Delivery happens within 100 units of the spawn point, measured on the ground
 				// plane only.
 				if (XNAUtility.GetPlanarDistanceSquared(GetObject().Position, Knowledge.Singleton.UFOSpawnPoint) < 100.0f * 100.0f)
@@ -312,7 +311,7 @@ namespace GameLogic
 					DoOpportunityCombat(obj);
 					// Within 50 units horizontally the saucer stops steering and switches to the
 					// beam-driven Abduct state.
-					if (XNAUtility.GetPlanarDistanceSquared(obj.GetObject().Position, m_truckTargeted.GetObject().Position) < 50.0f * 50.0f)
+					if (XNAUtility.GetPlanarDistanceSquared(obj.GetObject().Position, m_truckTargeted.GetObject().Position) < AbductRange * AbductRange)
 					{
 						// abduct truck
 						ufo.m_ufostate = UFOState.Abduct;
@@ -322,7 +321,7 @@ namespace GameLogic
 				{
 					// A new truck is claimed only while there are more than two saucers per
 					// targeted truck and at least one truck exists.
-					if (Knowledge.Singleton.NumUFOs > (Knowledge.Singleton.GetTargetedTrucks().Count * 2.0f)
+					if (Knowledge.Singleton.NumUFOs > (Knowledge.Singleton.GetTargetedTrucks().Count * AbductRatio)
 						&& Knowledge.Singleton.GetTrucks().Count > 0)
 					{
 						// The random value is below 1, so every truck in the list can be picked.

@@ -64,7 +64,6 @@ namespace GameLogic
                     // drains at one unit per second, giving about FiringDelay between shots.
                     if (CanFire()==true)
                     {
-                        float fTime = Simulation.Singleton.UpdateSeconds;
                         Projectile projectile = Projectile.Create(GetObject().Position,
                                                                         GetObject().Rotation,
                                                                         1.0f,
@@ -154,7 +153,7 @@ namespace GameLogic
         {
             // Scene nodes are added lazily on first show and removed on hide, so hiding and
             // showing again re-adds them.
-            float width = 1.0f;
+            float fLength = 1.0f;
 
             if (m_nodeBeamImpact == null)
             {
@@ -174,13 +173,11 @@ namespace GameLogic
             {
                 m_nodeBeam = Simulation.Singleton.Scene.AddObject(m_Beam);
             }
-            width = m_Beam.Beam(GetObject().Position, vTarget, m_fBeamWidth);
-            // The red channel carries the beam width scaled down by 10 and the green channel
+            fLength = m_Beam.Beam(GetObject().Position, vTarget, m_fBeamWidth);
+            // The red channel carries the beam length scaled down by 10 and the green channel
             // carries the wobble phase, which rises 0.66 per frame, for the beam shader.
-            m_Beam.ObjectColor = new Vector4(width / 10.0f, m_fBeamWobble, 0.0f, 1.0f);
+            m_Beam.ObjectColor = new Vector4(fLength / 10.0f, m_fBeamWobble, 0.0f, 1.0f);
             m_fBeamWobble += 0.66f;
-
-            return;
         }
 
         void HideImpact()
@@ -196,7 +193,6 @@ namespace GameLogic
                 Simulation.Singleton.Scene.RemoveObject(m_nodeBeamSource);
                 m_nodeBeamSource = null;
             }
-            return;
         }
 
         void HideBeam()
@@ -207,7 +203,6 @@ namespace GameLogic
                 m_nodeBeam = null;
             }
             HideImpact();
-            return;
         }
 
         public override void OnCreated()

@@ -191,8 +191,8 @@ namespace GameLogic
 		public override void OnCreated()
 		{
 			// Set unit properties
-			m_fMaxForwardSpeed = AbductRange;
-			m_fMaxReverseSpeed = AbductRange;
+			m_fMaxForwardSpeed = 50.0f;
+			m_fMaxReverseSpeed = 50.0f;
 			m_fAcceleration = 5.0f;
 			m_fTurnRate = 0.2f;
 			m_fMaxHitPoints = 4;						// UFOs don't last long
