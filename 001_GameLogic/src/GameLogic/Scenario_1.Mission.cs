@@ -86,7 +86,7 @@ namespace GameLogic
 			}
 			else
 			{
-				m_fCalmBeforeStorm = 5.0f;
+				m_fCalmBeforeStorm = CalmBeforeStorm;
 			}
 		}
 
@@ -177,37 +177,37 @@ namespace GameLogic
 					// the same destination.
 					if (!Scenario.m_bOverPower)
 					{
-						EscortTruck hovertank1 = new EscortTruck();
-						hovertank1.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 7;
-						OrderMoveTo(hovertank1, new Vector3(-440.0f, 0.0f, -706.0f));
-						Simulation.Singleton.Add(hovertank1);
+						EscortTruck escort = new EscortTruck();
+						escort.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 7;
+						OrderMoveTo(escort, new Vector3(-440.0f, 0.0f, -706.0f));
+						Simulation.Singleton.Add(escort);
 
-						hovertank1 = new EscortTruck();
-						hovertank1.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 5;
-						OrderMoveTo(hovertank1, new Vector3(-440.0f, 0.0f, -706.0f));
-						Simulation.Singleton.Add(hovertank1);
+						escort = new EscortTruck();
+						escort.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 5;
+						OrderMoveTo(escort, new Vector3(-440.0f, 0.0f, -706.0f));
+						Simulation.Singleton.Add(escort);
 
-						hovertank1 = new EscortTruck();
-						hovertank1.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 10;
-						OrderMoveTo(hovertank1, new Vector3(-440.0f, 0.0f, -706.0f));
-						Simulation.Singleton.Add(hovertank1);
+						escort = new EscortTruck();
+						escort.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 10;
+						OrderMoveTo(escort, new Vector3(-440.0f, 0.0f, -706.0f));
+						Simulation.Singleton.Add(escort);
 					}
 					else
 					{
-						HoverTank hovertank1 = new HoverTank();
-						hovertank1.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 7;
-						OrderMoveTo(hovertank1, new Vector3(-440.0f, 0.0f, -706.0f));
-						Simulation.Singleton.Add(hovertank1);
+						HoverTank escort = new HoverTank();
+						escort.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 7;
+						OrderMoveTo(escort, new Vector3(-440.0f, 0.0f, -706.0f));
+						Simulation.Singleton.Add(escort);
 
-						hovertank1 = new HoverTank();
-						hovertank1.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 5;
-						OrderMoveTo(hovertank1, new Vector3(-440.0f, 0.0f, -706.0f));
-						Simulation.Singleton.Add(hovertank1);
+						escort = new HoverTank();
+						escort.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 5;
+						OrderMoveTo(escort, new Vector3(-440.0f, 0.0f, -706.0f));
+						Simulation.Singleton.Add(escort);
 
-						hovertank1 = new HoverTank();
-						hovertank1.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 10;
-						OrderMoveTo(hovertank1, new Vector3(-440.0f, 0.0f, -706.0f));
-						Simulation.Singleton.Add(hovertank1);
+						escort = new HoverTank();
+						escort.GetObject().Position = Knowledge.Singleton.PrimaryTruckDepot.GetObject().Position + Vector3.UnitZ * 10;
+						OrderMoveTo(escort, new Vector3(-440.0f, 0.0f, -706.0f));
+						Simulation.Singleton.Add(escort);
 					}
 					break;
 

@@ -63,7 +63,6 @@ namespace GameLogic
             Knowledge.Singleton.StartPoint = Simulation.Terrain.TextureToWorld(RawResources.Scenario1.StartPos);
 
             // Lots of truck depots
-            ControllableObject ret = null;
             foreach (Point p in RawResources.Scenario1.TruckDepots)
             {
                 TruckDepot dep = new TruckDepot();
@@ -102,10 +101,9 @@ namespace GameLogic
             tank.GetObject().Rotation *= Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.Pi / 2);
 
             Simulation.Singleton.Add(tank);
-            ret = tank;
 
             Knowledge.Singleton.UFOSpawnPoint = RawResources.Scenario1.UFOStartPos;
-            return ret;
+            return tank;
         }
     }
 }

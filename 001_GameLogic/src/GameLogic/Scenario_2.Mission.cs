@@ -57,7 +57,7 @@ namespace GameLogic
             {
                 // Reaching the minimum resets the delay, so each fresh shortage waits five seconds
                 // before spawning starts.
-                m_fCalmBeforeStorm = 5f;
+                m_fCalmBeforeStorm = CalmBeforeStorm;
             }
         }
 

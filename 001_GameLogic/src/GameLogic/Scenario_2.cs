@@ -22,10 +22,9 @@ namespace GameLogic {
 
         }
 
-        public override ControllableObject Init
-            () {
+        public override ControllableObject Init() {
 
-            Vector3 d = default(Vector3);
+            Vector3 vPos = default(Vector3);
             // Clears state left by an earlier scenario before this one fills it again.
             Knowledge.Singleton.Reset();
 
@@ -64,13 +63,13 @@ namespace GameLogic {
                 string s = "__pathnode__" + xz.X + "_" + xz.Y;
                 PathNode p = new PathNode(s);
 
-                d.X = xz.X;
-                d.Z = xz.Y;
+                vPos.X = xz.X;
+                vPos.Z = xz.Y;
                 // Nodes float 10 units above the terrain surface, so the terrain must already be
                 // set on Simulation; a point at ground height 35 gets Y = 45.
-                d.Y = Simulation.Terrain.GetHeightAt(d.X, d.Z) + 10;
+                vPos.Y = Simulation.Terrain.GetHeightAt(vPos.X, vPos.Z) + 10;
 
-                p.GetObject().Position = d;
+                p.GetObject().Position = vPos;
 
                 Simulation.Singleton.Add(p);
 
@@ -86,19 +85,19 @@ namespace GameLogic {
             SetupTowers();
 
             // Add the currently controlled combatant. Hover tank.
-            ControllableObject C = new HoverTank();
-            C.GetObject().Position = Knowledge.Singleton.StartPoint;
+            ControllableObject tank = new HoverTank();
+            tank.GetObject().Position = Knowledge.Singleton.StartPoint;
             // Turns the tank a quarter turn (90 degrees) about the vertical axis from its default
             // facing.
-            C.GetObject().Rotation *= Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver2);
-            Simulation.Singleton.Add(C);
+            tank.GetObject().Rotation *= Quaternion.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver2);
+            Simulation.Singleton.Add(tank);
 
             // Don't setup the camera directly. GameState will set the camera nicely.
 
             // Set where the UFO will spawn (used once in Scenario.Update).
             Knowledge.Singleton.UFOSpawnPoint = RawResources.Scenario2.UFOStartPos;
 
-            return C;
+            return tank;
         }
     }
 }

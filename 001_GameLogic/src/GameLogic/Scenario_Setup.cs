@@ -54,7 +54,6 @@ namespace GameLogic
             // further down.
             Knowledge.Singleton.StartPoint = Simulation.Terrain.TextureToWorld(RawResources.Scenario1.StartPos);
 
-            ControllableObject start;
 
 
             // Depot positions are in texture space and are converted with TextureToWorld. Path
@@ -103,12 +102,11 @@ namespace GameLogic
             HoverTank hover = new HoverTank();
             hover.GetObject().Position = Knowledge.Singleton.StartPoint;
             Simulation.Singleton.Add(hover);
-            start = hover;
 
 
             // Stored exactly as read from the level data, with no TextureToWorld or height step.
             Knowledge.Singleton.UFOSpawnPoint = RawResources.Scenario1.UFOStartPos;
-            return start;
+            return hover;
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace GameLogic
             m_GreenShield.Scaling = new Vector3(60.0f, 60.0f, 60.0f);
 
             // Stettings
-            m_boundingsphere.Radius = FallSpeed;
+            m_boundingsphere.Radius = 20.0f;
 
             // Team 1 marks this as the alien team.
             Team = 1;   // Alien team

@@ -369,7 +369,7 @@ namespace GameLogic
 					DoOpportunityCombat(obj);
 
 					// If close to a truck, abduct
-					if (XNAUtility.GetPlanarDistanceSquared(obj.GetObject().Position,m_truckTargeted.GetObject().Position) < 50*50)
+					if (XNAUtility.GetPlanarDistanceSquared(obj.GetObject().Position,m_truckTargeted.GetObject().Position) < AbductRange*AbductRange)
 					{
 						ufo.m_ufostate = UFOState.Abduct;
 					}

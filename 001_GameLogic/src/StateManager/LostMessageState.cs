@@ -90,12 +90,12 @@ namespace StateManager
             float fCenterX = XNACameraManager.ActiveCamera.Viewport.Width / 2;
             float fCenterY = XNACameraManager.ActiveCamera.Viewport.Height / 2;
 
-            float fCenterX75 = XNACameraManager.ActiveCamera.Viewport.Width * .75f;
-            float fCenterY75 = XNACameraManager.ActiveCamera.Viewport.Height * .75f;
+            float fWidth = XNACameraManager.ActiveCamera.Viewport.Width * .75f;
+            float fHeight = XNACameraManager.ActiveCamera.Viewport.Height * .75f;
 
             // Background covers 75% of the viewport and stays centred, recomputed every frame; at
             // 800x600 it is 600x450 at (100,75).
-            m_Background.SetRect(new Rectangle((int)(fCenterX - fCenterX75 / 2), (int)(fCenterY - fCenterY75 / 2), (int)fCenterX75, (int)fCenterY75));
+            m_Background.SetRect(new Rectangle((int)(fCenterX - fWidth / 2), (int)(fCenterY - fHeight / 2), (int)fWidth, (int)fHeight));
 
             Point vMousePoint = XNAEngine.XNAGame.Global.Input.MousePosition;
 

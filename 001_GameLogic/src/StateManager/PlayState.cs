@@ -111,7 +111,7 @@ namespace StateManager
         /// </summary>
         private void AddShake()
         {
-            m_iNumShakes = MaxGroups;
+            m_iNumShakes = 10;
         }
 
         private List<XNAString> m_Log;
@@ -405,11 +405,11 @@ namespace StateManager
             m_selectionmanagerSelectionBox = new SelectionManager();
             m_xnastringViewType = new XNAString("Hovertank", "Resources/Fonts/Arial", new Vector2(100, 100), 0, Color.Aqua);
             XNAGame.Global.Add(m_xnastringViewType);
-            m_xnastringObjective = new XNAString("", "Resources/Fonts/Arial", new Vector2(MAX_ZOOMHEIGHT, 120), 0, Color.Yellow);
+            m_xnastringObjective = new XNAString("", "Resources/Fonts/Arial", new Vector2(400, 120), 0, Color.Yellow);
             XNAGame.Global.Add(m_xnastringObjective);
-            m_xnastringAction = new XNAString("", "Resources/Fonts/Arial", new Vector2(MAX_ZOOMHEIGHT, 400), 0, Color.Yellow);
+            m_xnastringAction = new XNAString("", "Resources/Fonts/Arial", new Vector2(400, 400), 0, Color.Yellow);
             XNAGame.Global.Add(m_xnastringAction);
-            m_xnastringStatus = new XNAString("", "Resources/Fonts/Arial", new Vector2(MAX_ZOOMHEIGHT, 560), 0, Color.Aqua);
+            m_xnastringStatus = new XNAString("", "Resources/Fonts/Arial", new Vector2(400, 560), 0, Color.Aqua);
             XNAGame.Global.Add(m_xnastringStatus);
             m_xnastringStatus.Visible = false;
             m_xnastringArmorText = new XNAString("ARMOR", "Resources/Fonts/Arial", new Vector2(48, 527), 0, Color.White);
@@ -427,7 +427,7 @@ namespace StateManager
             m_spriteCrosshairs = new XNASprite("Resources/Crosshairs");
             XNAGame.Global.Add(m_spriteCrosshairs);
             m_spriteCrosshairs.Visible = false;
-            m_spriteCrosshairs.SetColor(new Color((byte)0xFF, (byte)0xFF, (byte)0xFF, (byte)0x77));
+            m_spriteCrosshairs.SetColor(new Color(0xFF, 0xFF, 0xFF, 0x77));
             m_spriteSelectionBox = new XNASprite("Resources/SelectionBox");
             XNAGame.Global.Add(m_spriteSelectionBox);
             m_spriteSelectionBox.SetColor(Color.Green);
@@ -514,14 +514,10 @@ namespace StateManager
 
         protected GameLogic.Object Pick()
         {
-            GameLogic.Object obj = null;
-        
             Point pMouse = XNAGame.Global.Input.MousePosition;
 
             Ray ray = XNACameraManager.ActiveCamera.CreateRayFromPos(pMouse.X, pMouse.Y);
-            obj = (GameLogic.Object)Simulation.Singleton.GetIntersectedObject(ray);
-
-            return obj;
+            return (GameLogic.Object)Simulation.Singleton.GetIntersectedObject(ray);
         }
         protected bool IsInTacticalView()
         {
@@ -537,8 +533,7 @@ namespace StateManager
             Point pMouse = XNAGame.Global.Input.MousePosition;
 
             Ray ray = XNACameraManager.ActiveCamera.CreateRayFromPos(pMouse.X, pMouse.Y);
-            Vector3 vIntersect = Simulation.Terrain.GetIntersection(ray, 1000.0f, 10f);
-            return vIntersect;
+            return Simulation.Terrain.GetIntersection(ray, 1000.0f, 10f);
         }
 
         protected void DoUICommands()
@@ -645,9 +640,7 @@ namespace StateManager
                 }
                 else if (XNAGame.Global.Input.KeyClicked(Keys.T))
                 {
-                    ControllableObject.Command command = null;
-
-                    command = new ControllableObject.Command();
+                    ControllableObject.Command command = new ControllableObject.Command();
                     command.CommandType = ControllableObject.Command.Type.SendTrucksTo;
                     ArrayList list = new ArrayList();
                     list.Add(GameLogic.Knowledge.Singleton.SecondaryTruckDepot.GetObject().Position);
@@ -660,7 +653,7 @@ namespace StateManager
                     Vector3 vIntersect = FindMouseTerrain();
                     if (!float.IsNaN(vIntersect.X))
                     {
-                        Simulation.Singleton.Add(new GameLogic.RandomBuilding(vIntersect, m_avatar.GetObject().Rotation, MIN_ZOOMHEIGHT, "Resources/A"));
+                        Simulation.Singleton.Add(new GameLogic.RandomBuilding(vIntersect, m_avatar.GetObject().Rotation, 50.0f, "Resources/A"));
                     }
 
                 }
@@ -671,7 +664,7 @@ namespace StateManager
                     if (!float.IsNaN(vIntersect.X))
                     {
 
-                        Simulation.Singleton.Add(new GameLogic.RandomBuilding(vIntersect, m_avatar.GetObject().Rotation, MinFocusDistance, "Resources/B"));
+                        Simulation.Singleton.Add(new GameLogic.RandomBuilding(vIntersect, m_avatar.GetObject().Rotation, 100.0f, "Resources/B"));
                     }
                 }
                 else if (XNAGame.Global.Input.KeyClicked(Keys.F))
@@ -759,7 +752,7 @@ namespace StateManager
                     marker.MarkerAlpha = 1;
                     marker.MarkerFadeRate = 1f;
                     marker.Position = vPosition;
-                    marker.Size = MIN_ZOOMHEIGHT;
+                    marker.Size = 50.0f;
                     m_markermanager.Add(marker);
                 }
             }
@@ -793,7 +786,6 @@ namespace StateManager
                 cam_actor = XNACameraManager.ActiveCamera;
             }
 
-            ButtonList mousebuttons = XNAGame.Global.Input.MouseButtons;
             Vector3 vMouseMove = XNAGame.Global.Input.MouseMoved;
 
             // Mouse look is applied except when the view is fully tactical, where the mouse points
@@ -1328,14 +1320,14 @@ namespace StateManager
                     // Hit points are clamped at zero so the bar never gets a negative width.
                     float HP = System.Math.Max(0, ((MotorizedObject)m_avatar).HitPoints );
                     // HPP is the armor fraction. Example: 30 of 120 hit points gives 0.25, a bar
-                    // 25 pixels wide (MinFocusDistance is 100) that shows the first 128 of the
+                    // 25 pixels wide (a full bar is 100) that shows the first 128 of the
                     // texture's 512 pixels.
                     float HPP = HP / ((MotorizedObject)m_avatar).MaxHitPoints;
 
-                    rectBar.X = (int)(107);
+                    rectBar.X = 107;
                     rectBar.Y = 511;
                     rectBar.Height = 32;
-                    rectBar.Width = (int)(MinFocusDistance * HPP);
+                    rectBar.Width = (int)(100 * HPP);
 
                     rectSource = new Rectangle( 0,0,(int)(512f * HPP),32);
                 }
@@ -1443,8 +1435,8 @@ namespace StateManager
                     // The ray starts 50 units ahead of the camera so terrain right around the tank
                     // is not picked. If no terrain is found within FocusDistance, the shot aims at
                     // a point 500 units along the ray.
-                    ray.Position = ray.Position + ray.Direction * MIN_ZOOMHEIGHT;
-                    Vector3 vIntersect = GameLogic.Simulation.Terrain.GetIntersection(ray, FocusDistance, MIN_ZOOMHEIGHT);
+                    ray.Position = ray.Position + ray.Direction * 50.0f;
+                    Vector3 vIntersect = GameLogic.Simulation.Terrain.GetIntersection(ray, FocusDistance, 50.0f);
                     if (!float.IsNaN(vIntersect.X))
                     {
                         vFire = vIntersect;
@@ -1790,17 +1782,17 @@ namespace StateManager
                         {
                             if (obj is Truck)
                             {
-                                ov.m_sprite.SetColor(new Color((byte)0xFF, (byte)0xFF, (byte)0, (byte)(255 * fAlpha)));
+                                ov.m_sprite.SetColor(new Color(0xFF, 0xFF, 0, (byte)(255 * fAlpha)));
                             }
                             else
                             {
-                                ov.m_sprite.SetColor(new Color((byte)0, (byte)0xFF, (byte)0, (byte)(255 * fAlpha)));
+                                ov.m_sprite.SetColor(new Color(0, 0xFF, 0, (byte)(255 * fAlpha)));
                             }
                         }
                         else
                         {
 
-                            ov.m_sprite.SetColor(new Color((byte)0xFF, (byte)0, (byte)0, (byte)(255 * fAlpha)));
+                            ov.m_sprite.SetColor(new Color(0xFF, 0, 0, (byte)(255 * fAlpha)));
                         }
                     }
                     else

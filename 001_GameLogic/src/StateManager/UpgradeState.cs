@@ -72,9 +72,6 @@ namespace StateManager {
     public UpgradeState(GameLogic.ArmedObject obj) {
       m_objTargetObject = obj;
 
-      float cx = XNACameraManager.ActiveCamera.Viewport.Width / 2;
-      float cy = XNACameraManager.ActiveCamera.Viewport.Height / 2;
-
       m_spriteCursor = new XNASprite("Resources/Cursor");
       m_spriteCursor.LayerDepth = 0f;
 

@@ -98,16 +98,16 @@ namespace XNADemo
             /// </summary>
             protected Vector2 GetNearestDragPoint()
             {
+                float fDist = float.MaxValue;
                 float fBest = float.MaxValue;
-                float fBest2 = float.MaxValue;
                 Vector2 vClosest = Vector2.Zero;
                 Vector2 v = new Vector2(XNAGame.Global.Input.MousePosition.X, XNAGame.Global.Input.MousePosition.Y);
                 foreach (Vector2 dp in DragPoints)
                 {
-                    fBest = Vector2.DistanceSquared(v, dp);
-                    if (fBest < fBest2)
+                    fDist = Vector2.DistanceSquared(v, dp);
+                    if (fDist < fBest)
                     {
-                        fBest2 = fBest;
+                        fBest = fDist;
                         vClosest = dp;
                     }
                 }
@@ -325,8 +325,8 @@ namespace XNADemo
             public override void Update()
             {
                 //cache stuff off so we know if it's a new state
-                bool b = m_MouseOver.Visible;
-                bool b1 = Pushed;
+                bool bWasMouseOver = m_MouseOver.Visible;
+                bool bWasPushed = Pushed;
 
                 base.Update();
                 Rectangle rect = this.Rect;
@@ -337,11 +337,11 @@ namespace XNADemo
                 m_MouseOver.SetRect(rect);
 
                 //play the sound associated with changing state.
-                if (m_MouseOver.Visible && !b)
+                if (m_MouseOver.Visible && !bWasMouseOver)
                 {
                     m_cue = XNASound.Global.Play("ClickShort");
                 }
-                if (Pushed && !b1)
+                if (Pushed && !bWasPushed)
                 {
                     m_cue = XNASound.Global.Play("ClickTwo");
                 }

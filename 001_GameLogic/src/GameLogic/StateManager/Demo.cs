@@ -77,7 +77,6 @@ namespace StateManager
         public static void CameraControls()
         {
             Vector3 MouseMovement = Game.Input.MouseMoved;
-            ButtonList buttons = Game.Input.MouseButtons;
 
             XNACameraManager.ActiveCamera.Rotate(Vector3.UnitX, MouseMovement.Y * 0.01f);
             XNACameraManager.ActiveCamera.Rotate(Vector3.UnitY, MouseMovement.X * 0.01f);
