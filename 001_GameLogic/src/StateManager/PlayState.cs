@@ -106,8 +106,7 @@ namespace StateManager
             }
         }
         /// <summary>
-        /// Reuses MaxGroups (10) as the shake count; each hit restarts the count instead of adding
-        /// to it.
+        /// Sets the shake count to 10; each hit restarts the count instead of adding to it.
         /// </summary>
         private void AddShake()
         {
