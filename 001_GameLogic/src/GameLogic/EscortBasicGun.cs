@@ -59,7 +59,7 @@ namespace GameLogic
                         Vector3 vDir = m_vAimAt - GetObject().Position;
                         vDir.Normalize();
                         //create a projectile
-                        ProjectileEscortYellow p = ProjectileEscortYellow.Create(GetObject().Position + vDir * 7, GetObject().Rotation, MinTimeBeforeSound, (ICollider)m_Parent);
+                        ProjectileEscortYellow p = ProjectileEscortYellow.Create(GetObject().Position + vDir * 7, GetObject().Rotation, 0.1f, (ICollider)m_Parent);
                         Simulation.Singleton.Add(p);
                         m_fWeaponHeat += FiringDelay;
                         //create the firing sound if it hasn't been created recently: its a machine gun noise, so that's mostly what we want.

@@ -210,8 +210,8 @@ namespace GameLogic
             m_nodeGreenShield = Simulation.Singleton.Scene.AddObject(m_GreenShield);
 
             // Stats
-            m_fMaxForwardSpeed = AbductTargetOffset;    // should equal OUR abduct speed
-            m_fMaxReverseSpeed = AbductTargetOffset;
+            m_fMaxForwardSpeed = 15.0f;    // should equal OUR abduct speed
+            m_fMaxReverseSpeed = 15.0f;
             m_fAcceleration = 5.0f;
             m_fTurnRate = 0.4f;
             m_fMaxHitPoints = 100.0f;

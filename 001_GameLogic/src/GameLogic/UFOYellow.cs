@@ -47,13 +47,13 @@ namespace GameLogic
 		}
 
 		/// <summary>
-		/// Keeps the saucer AbductRange (50) units above the ground under it, so a truck carried
+		/// Keeps the saucer 50 units above the ground under it, so a truck carried
 		/// off sits 50 - AbductTargetOffset = 35 units above terrain.
 		/// </summary>
 		protected void AdjustHeight()
 		{
 			FollowTerrain();
-			m_model.Position.Y += AbductRange;
+			m_model.Position.Y += 50.0f;
 		}
 
 		public override void Update()
