@@ -114,7 +114,7 @@ namespace GameLogic
 
                     // A near-zero cross product means the bolt is already aligned with the target,
                     // or directly away from it, and gives no usable rotation axis.
-                    if (vCrossOut.LengthSquared() > 0.0001f)
+                    if (vCrossOut.LengthSquared() > XNAUtility.Epsilon)
                     {
                         // The turn rate fades linearly with distance flown. At 150 of 300 units it
                         // is 0.01 rad/s, and it reaches zero at full range.

@@ -268,7 +268,7 @@ namespace GameLogic
 
             // Skips turning when the two directions are almost parallel or opposite, where the
             // cross product gives no usable axis.
-            if (vCross.LengthSquared() > 0.0001f)
+            if (vCross.LengthSquared() > XNAUtility.Epsilon)
             {
                 // Turn rate is radians per second, e.g. 1.0 at 0.1 s turns at most 0.1 radians.
                 float fTurnAmt = m_fTurnRate * elapsedSeconds;

@@ -96,7 +96,7 @@ namespace XNAEngine.XNAObjects
         {
             float fDistSquared = Vector3.DistanceSquared(Position, XNACameraManager.ActiveCamera.Position);
 
-            if (fDistSquared > 0.0001f)
+            if (fDistSquared > XNAUtility.Epsilon)
             {
                 Quaternion q = XNACameraManager.ActiveCamera.Rotation;
 
