@@ -24,6 +24,7 @@ namespace XNAEngine.XNAObjects
         private string[] m_sTextures;
         private Texture2D[] m_textures = new Texture2D[6];
         private VertexBuffer m_vertexbuffer;
+        private VertexDeclaration m_declaration;
 
         public XNASkybox(string[] sTextures)
         {
@@ -45,6 +46,8 @@ namespace XNAEngine.XNAObjects
             m_vertexbuffer = new VertexBuffer(device, typeof(VertexPositionColorTexture), vertices.Length,
                 ResourceUsage.WriteOnly, ResourceManagementMode.Automatic);
             m_vertexbuffer.SetData(vertices);
+            if (m_declaration != null) m_declaration.Dispose();
+            m_declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
         }
 
         public void SetAmbientLightColor(Vector3 color)
@@ -62,15 +65,13 @@ namespace XNAEngine.XNAObjects
         public void Render(GraphicsDevice device)
         {
             device.Vertices[0].SetSource(m_vertexbuffer, 0, VertexPositionColorTexture.SizeInBytes);
-            VertexDeclaration declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
-            device.VertexDeclaration = declaration;
+            device.VertexDeclaration = m_declaration;
             for (int i = 0; i < 6; i++)
             {
                 m_shader.Effect.Parameters["Texture"].SetValue(m_textures[i]);
                 m_shader.Effect.CommitChanges();
                 device.DrawPrimitives(PrimitiveType.TriangleStrip, i * 4, 2);
             }
-            declaration.Dispose();
         }
     }
 }

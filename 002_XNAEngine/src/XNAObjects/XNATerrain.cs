@@ -30,6 +30,9 @@ namespace XNAEngine.XNAObjects
 
         private GraphicsDevice m_device;
 
+        // One declaration serves every patch; it is made when the device is known.
+        private VertexDeclaration m_declaration;
+
         protected float m_fWorldToHeightMap;
 
         protected float m_fWorldToColorMap;
@@ -357,6 +360,8 @@ namespace XNAEngine.XNAObjects
         public void LoadGraphicsContent(GraphicsDevice device, ContentManager loader)
         {
             m_device = device;
+            if (m_declaration != null) m_declaration.Dispose();
+            m_declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
             m_tTexture = loader.Load<Texture2D>(m_sTexture);
             m_tDetailTexture = loader.Load<Texture2D>(m_sDetailTexture);
             m_tDetailTexture2 = loader.Load<Texture2D>(m_sDetailTexture2);
@@ -822,8 +827,7 @@ namespace XNAEngine.XNAObjects
                 GraphicsDevice device = m_Terrain.m_device;
 
                 device.Vertices[0].SetSource(m_vertexbuffer, 0, VertexPositionColorTexture.SizeInBytes);
-                VertexDeclaration declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
-                device.VertexDeclaration = declaration;
+                device.VertexDeclaration = m_Terrain.m_declaration;
 
                 device.Indices = m_indexbuffer;
                 // Strip primitive count is the index count minus 2.
@@ -846,7 +850,6 @@ namespace XNAEngine.XNAObjects
                         0, 
                         m_iTotalIndicesBorder / 3);
                 }
-                declaration.Dispose();
             }
 
             /// <summary>

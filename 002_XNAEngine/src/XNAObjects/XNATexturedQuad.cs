@@ -16,6 +16,7 @@ namespace XNAEngine.XNAObjects
         private Texture2D m_texture;
         private VertexPositionColorTexture[] m_vertices;
         private VertexBuffer m_vertexbuffer;
+        private VertexDeclaration m_declaration;
 
         public XNATexturedQuad(string sTexture, Vector3 v0, Vector3 v1, Vector3 v2, Vector3 v3)
         {
@@ -33,6 +34,8 @@ namespace XNAEngine.XNAObjects
             m_vertexbuffer = new VertexBuffer(device, typeof(VertexPositionColorTexture), m_vertices.Length,
                 ResourceUsage.WriteOnly, ResourceManagementMode.Automatic);
             m_vertexbuffer.SetData(m_vertices);
+            if (m_declaration != null) m_declaration.Dispose();
+            m_declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
         }
 
         public void SetAmbientLightColor(Vector3 color)
@@ -48,10 +51,8 @@ namespace XNAEngine.XNAObjects
         public void Render(GraphicsDevice device)
         {
             device.Vertices[0].SetSource(m_vertexbuffer, 0, VertexPositionColorTexture.SizeInBytes);
-            VertexDeclaration declaration = new VertexDeclaration(device, VertexPositionColorTexture.VertexElements);
-            device.VertexDeclaration = declaration;
+            device.VertexDeclaration = m_declaration;
             device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
-            declaration.Dispose();
         }
     }
 
